@@ -1,0 +1,9 @@
+namespace Selnovik.HidDevice.Shared
+{
+    public enum TransactionResult
+    {
+        Success,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace Selnovik.TeleshakeAcUsb.CommandSet
+{
+    public interface ICommandItemDataType
+    {
+        string DataType { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Selnovik.TeleshakeAcUsb.CommandSet
+{
+    public enum ValidatorType
+    {
+        None,
+        Bool,
+        Min,
+        Max,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace Selnovik.TeleshakeAcUsb.Communication.Messages
+{
+    public interface ILogLevel
+    {
+        LogLevel LogLevel { get; }
+    }
+}

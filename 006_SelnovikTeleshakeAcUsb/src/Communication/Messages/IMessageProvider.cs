@@ -1,0 +1,11 @@
+using System;
+
+namespace Selnovik.TeleshakeAcUsb.Communication.Messages
+{
+    public interface IMessageProvider
+    {
+        DateTime TimeStamp { get; }
+
+        string Message { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using Selnovik.TeleshakeAcUsb.Scripting;
+
+namespace Selnovik.TeleshakeAcUsb.CompositeCommands
+{
+    public interface ICompositeCommandFactory
+    {
+        IScriptElement GetRotationCommand(int rotation);
+        IScriptElement GetTargetTemperatureCommand(
+            double targetTemperature,
+            int repeatTemperatureMessurement,
+            int? sensor = null
+        );
+    }
+}

@@ -1,0 +1,9 @@
+namespace Selnovik.TeleshakeAcUsb.Device
+{
+    public enum ClampStatus : byte
+    {
+        Error,
+        Open,
+        Closed
+    };
+}
