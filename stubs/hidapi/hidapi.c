@@ -1,0 +1,400 @@
+/*
+ * STAND-IN for hidapi (libhidapi-libusb) together with the USB units attached to it.
+ * There is no USB hardware on the build and test machines, so this small library plays the
+ * hidapi entry points that Selnovik.HidApi declares (NativeLinuxMethods) and simulates the
+ * units behind them:
+ *   - two shaker units (vendor 0x34CE, product 0x3702),
+ *   - one STC/MTC module (vendor 0x03EB, product 0x2023) that echoes every message.
+ * Memory layouts follow Selnovik.HidApi.Native.HidApiTypes; strings marked LPWStr are UTF-16.
+ * The hidstub_* functions are control functions for tests (plug and unplug a unit).
+ * It is not the real hidapi and talks to no device.
+ */
+#include <pthread.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+
+#define REQUEST_LENGTH 65
+#define REPLY_LENGTH 64
+#define STC_PACKET_LENGTH 8
+#define QUEUE_LENGTH 64
+
+/* HidApiTypes.HID_DEVICE_INFO */
+struct hid_device_info {
+    char *path;
+    unsigned short vendor_id;
+    unsigned short product_id;
+    uint16_t *serial_number;
+    unsigned short release_number;
+    uint16_t *manufacturer_string;
+    uint16_t *product_string;
+    unsigned short usage_page;
+    unsigned short usage;
+    int interface_number;
+    struct hid_device_info *next;
+};
+
+/* HidApiTypes.HID_API_VERSION */
+struct hid_api_version {
+    int major;
+    int minor;
+    int patch;
+};
+
+enum unit_kind { SHAKER, STC_MTC };
+
+struct unit {
+    const char *path;
+    unsigned short vendor_id;
+    unsigned short product_id;
+    const char *serial;
+    const char *product;
+    enum unit_kind kind;
+    int plugged;
+};
+
+static struct unit units[] = {
+    { "hidstub:shaker:1", 0x34CE, 0x3702, "00012345", "Teleshake AC USB", SHAKER, 1 },
+    { "hidstub:shaker:2", 0x34CE, 0x3702, "00067890", "Teleshake AC USB", SHAKER, 1 },
+    { "hidstub:stcmtc:1", 0x03EB, 0x2023, "00000001", "STC/MTC Module", STC_MTC, 1 },
+};
+#define UNIT_COUNT ((int)(sizeof(units) / sizeof(units[0])))
+
+/* An open handle. It starts with a zeroed block larger than HidApiTypes.HID_DEVICE, which the
+ * managed side copies with Marshal.PtrToStructure. */
+struct hid_device_ {
+    unsigned char native_block[128];
+    struct unit *unit;
+    int nonblocking;
+    int closed;
+    int readers;
+    const char *error;
+    unsigned char queue[QUEUE_LENGTH][REPLY_LENGTH];
+    int queue_lengths[QUEUE_LENGTH];
+    int queue_head;
+    int queue_count;
+    unsigned char stc_message[1024];
+    int stc_length;
+    unsigned char feature[REPLY_LENGTH];
+    int feature_length;
+};
+typedef struct hid_device_ hid_device;
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t arrived = PTHREAD_COND_INITIALIZER;
+static const char *global_error = "";
+
+static struct unit *find_unit(const char *path)
+{
+    for (int i = 0; path && i < UNIT_COUNT; i++)
+        if (strcmp(units[i].path, path) == 0)
+            return &units[i];
+    return NULL;
+}
+
+static uint16_t *to_utf16(const char *text)
+{
+    size_t n = strlen(text);
+    uint16_t *wide = calloc(n + 1, sizeof(uint16_t));
+    for (size_t i = 0; i < n; i++)
+        wide[i] = (unsigned char)text[i];
+    return wide;
+}
+
+static void enqueue(hid_device *dev, const unsigned char *data, int length)
+{
+    if (dev->queue_count == QUEUE_LENGTH)
+        return;
+    int slot = (dev->queue_head + dev->queue_count) % QUEUE_LENGTH;
+    memset(dev->queue[slot], 0, REPLY_LENGTH);
+    memcpy(dev->queue[slot], data, length);
+    dev->queue_lengths[slot] = length;
+    dev->queue_count++;
+    pthread_cond_broadcast(&arrived);
+}
+
+/* ---- the units ---- */
+
+/* A shaker unit answers each 65-byte request (report id, command bytes, status, parameters) with
+ * a 64-byte reply (command bytes, status, values). */
+static void shaker_answer(hid_device *dev, const unsigned char *data, size_t length)
+{
+    unsigned char reply[REPLY_LENGTH] = { 0 };
+    if (length < 4)
+        return;
+    reply[0] = data[1];
+    reply[1] = data[2];
+    reply[2] = 4; /* HIDCommandUnknown */
+    enqueue(dev, reply, REPLY_LENGTH);
+}
+
+/* The STC/MTC CRC8 as HidMsgCrcService computes it. */
+static void crc8(unsigned char data, unsigned char *crc)
+{
+    for (int i = 0; i < 8; i++) {
+        if ((data ^ *crc) & 0x01) {
+            *crc ^= 0x18;
+            *crc >>= 1;
+            *crc |= 0x80;
+        } else {
+            *crc >>= 1;
+        }
+        data >>= 1;
+    }
+}
+
+/* Echoes a whole message: its text plus CRC, in packets of seven bytes, '#' marking that more
+ * follow. */
+static void stc_answer(hid_device *dev, const unsigned char *text, int length)
+{
+    unsigned char reply[1100];
+    unsigned char crc = 0xa1;
+    memcpy(reply, text, length);
+    for (int i = 0; i < length; i++)
+        crc8(text[i], &crc);
+    reply[length++] = (crc == '#' || crc == 0) ? 'w' : crc;
+
+    for (int offset = 0; offset < length; offset += STC_PACKET_LENGTH - 1) {
+        unsigned char packet[STC_PACKET_LENGTH] = { 0 };
+        int rest = length - offset;
+        int chunk = rest > STC_PACKET_LENGTH - 1 ? STC_PACKET_LENGTH - 1 : rest;
+        memcpy(packet, reply + offset, chunk);
+        if (rest > STC_PACKET_LENGTH - 1)
+            packet[STC_PACKET_LENGTH - 1] = '#';
+        enqueue(dev, packet, STC_PACKET_LENGTH);
+    }
+}
+
+/* Collects the packets of one message; the message ends with a packet whose last byte is not
+ * '#'. Its last byte is the CRC, the rest is the text. */
+static void stc_receive(hid_device *dev, const unsigned char *data, size_t length)
+{
+    int more = length == STC_PACKET_LENGTH && data[STC_PACKET_LENGTH - 1] == '#';
+    size_t usable = more ? STC_PACKET_LENGTH - 1 : length;
+    for (size_t i = 0; i < usable && dev->stc_length < (int)sizeof(dev->stc_message); i++)
+        if (data[i] != 0)
+            dev->stc_message[dev->stc_length++] = data[i];
+    if (more)
+        return;
+    if (dev->stc_length > 1)
+        stc_answer(dev, dev->stc_message, dev->stc_length - 1);
+    dev->stc_length = 0;
+}
+
+/* ---- hidapi ---- */
+
+int hid_init(void)
+{
+    return 0;
+}
+
+const struct hid_api_version *hid_version(void)
+{
+    static const struct hid_api_version version = { 0, 14, 0 };
+    return &version;
+}
+
+struct hid_device_info *hid_enumerate(unsigned short vendor_id, unsigned short product_id)
+{
+    struct hid_device_info *head = NULL, **tail = &head;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < UNIT_COUNT; i++) {
+        struct unit *u = &units[i];
+        if (!u->plugged || (vendor_id && vendor_id != u->vendor_id) || (product_id && product_id != u->product_id))
+            continue;
+        struct hid_device_info *info = calloc(1, sizeof(*info));
+        info->path = strdup(u->path);
+        info->vendor_id = u->vendor_id;
+        info->product_id = u->product_id;
+        info->serial_number = to_utf16(u->serial);
+        info->release_number = 0x0100;
+        info->manufacturer_string = to_utf16("SELNOVIK");
+        info->product_string = to_utf16(u->product);
+        info->interface_number = 0;
+        *tail = info;
+        tail = &info->next;
+    }
+    pthread_mutex_unlock(&lock);
+    return head;
+}
+
+void hid_free_enumeration(struct hid_device_info *devs)
+{
+    while (devs) {
+        struct hid_device_info *next = devs->next;
+        free(devs->path);
+        free(devs->serial_number);
+        free(devs->manufacturer_string);
+        free(devs->product_string);
+        free(devs);
+        devs = next;
+    }
+}
+
+hid_device *hid_open_path(const char *path)
+{
+    pthread_mutex_lock(&lock);
+    struct unit *u = find_unit(path);
+    hid_device *dev = NULL;
+    if (u && u->plugged) {
+        dev = calloc(1, sizeof(*dev));
+        dev->unit = u;
+        dev->error = "";
+        global_error = "";
+    } else {
+        global_error = "Device not found";
+    }
+    pthread_mutex_unlock(&lock);
+    return dev;
+}
+
+hid_device *hid_open(unsigned short vendor_id, unsigned short product_id, const char *serial_number)
+{
+    for (int i = 0; i < UNIT_COUNT; i++)
+        if (units[i].vendor_id == vendor_id && units[i].product_id == product_id && units[i].plugged &&
+            (!serial_number || strcmp(serial_number, units[i].serial) == 0))
+            return hid_open_path(units[i].path);
+    global_error = "Device not found";
+    return NULL;
+}
+
+void hid_close(hid_device *dev)
+{
+    if (!dev)
+        return;
+    pthread_mutex_lock(&lock);
+    dev->closed = 1;
+    pthread_cond_broadcast(&arrived);
+    int release = dev->readers == 0;
+    pthread_mutex_unlock(&lock);
+    if (release)
+        free(dev);
+}
+
+const char *hid_error(hid_device *dev)
+{
+    return dev ? dev->error : global_error;
+}
+
+int hid_set_nonblocking(hid_device *dev, int nonblock)
+{
+    pthread_mutex_lock(&lock);
+    dev->nonblocking = nonblock;
+    pthread_mutex_unlock(&lock);
+    return 0;
+}
+
+int hid_write(hid_device *dev, const unsigned char *data, size_t length)
+{
+    pthread_mutex_lock(&lock);
+    if (!dev->unit->plugged) {
+        dev->error = "Device unplugged";
+        pthread_mutex_unlock(&lock);
+        return -1;
+    }
+    dev->error = "";
+    if (dev->unit->kind == STC_MTC)
+        stc_receive(dev, data, length);
+    else
+        shaker_answer(dev, data, length);
+    pthread_mutex_unlock(&lock);
+    return (int)length;
+}
+
+/* Waits for the next queued report: forever when milliseconds is negative, not at all when it
+ * is 0. Returns the bytes copied, 0 when none came, -1 when the unit is gone. */
+int hid_read_timeout(hid_device *dev, unsigned char *data, size_t length, int milliseconds)
+{
+    struct timespec until;
+    clock_gettime(CLOCK_REALTIME, &until);
+    until.tv_sec += milliseconds / 1000;
+    until.tv_nsec += (long)(milliseconds % 1000) * 1000000L;
+    if (until.tv_nsec >= 1000000000L) {
+        until.tv_sec++;
+        until.tv_nsec -= 1000000000L;
+    }
+
+    pthread_mutex_lock(&lock);
+    dev->readers++;
+    int result = 0;
+    for (;;) {
+        if (dev->closed || !dev->unit->plugged) {
+            dev->error = dev->closed ? "Device closed" : "Device unplugged";
+            result = -1;
+            break;
+        }
+        if (dev->queue_count > 0) {
+            int slot = dev->queue_head;
+            result = dev->queue_lengths[slot] < (int)length ? dev->queue_lengths[slot] : (int)length;
+            memcpy(data, dev->queue[slot], result);
+            dev->queue_head = (slot + 1) % QUEUE_LENGTH;
+            dev->queue_count--;
+            break;
+        }
+        if (milliseconds == 0)
+            break;
+        if (milliseconds < 0)
+            pthread_cond_wait(&arrived, &lock);
+        else if (pthread_cond_timedwait(&arrived, &lock, &until) != 0)
+            break;
+    }
+    dev->readers--;
+    int release = dev->closed && dev->readers == 0;
+    pthread_mutex_unlock(&lock);
+    if (release)
+        free(dev);
+    return result;
+}
+
+int hid_read(hid_device *dev, unsigned char *data, size_t length)
+{
+    return hid_read_timeout(dev, data, length, dev->nonblocking ? 0 : -1);
+}
+
+int hid_get_input_report(hid_device *dev, unsigned char *data, size_t length)
+{
+    return hid_read_timeout(dev, data, length, 0);
+}
+
+int hid_send_feature_report(hid_device *dev, const char *data, size_t length)
+{
+    pthread_mutex_lock(&lock);
+    dev->feature_length = length < REPLY_LENGTH ? (int)length : REPLY_LENGTH;
+    memcpy(dev->feature, data, dev->feature_length);
+    pthread_mutex_unlock(&lock);
+    return (int)length;
+}
+
+int hid_get_feature_report(hid_device *dev, unsigned char *data, size_t length)
+{
+    pthread_mutex_lock(&lock);
+    int result = dev->feature_length < (int)length ? dev->feature_length : (int)length;
+    memcpy(data, dev->feature, result);
+    pthread_mutex_unlock(&lock);
+    return result;
+}
+
+int hid_get_indexed_string(hid_device *dev, int string_index, char *string, size_t maxlen)
+{
+    if (!string || maxlen == 0)
+        return -1;
+    strncpy(string, string_index == 1 ? "SELNOVIK" : dev->unit->product, maxlen - 1);
+    string[maxlen - 1] = 0;
+    return 0;
+}
+
+/* ---- control functions for tests ---- */
+
+/* Plugs (1) or unplugs (0) the unit at path; returns 0, or -1 for an unknown path. */
+int hidstub_plug(const char *path, int plugged)
+{
+    pthread_mutex_lock(&lock);
+    struct unit *u = find_unit(path);
+    if (u) {
+        u->plugged = plugged;
+        pthread_cond_broadcast(&arrived);
+    }
+    pthread_mutex_unlock(&lock);
+    return u ? 0 : -1;
+}
