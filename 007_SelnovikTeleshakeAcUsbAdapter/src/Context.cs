@@ -101,6 +101,7 @@ namespace Selnovik.TeleshakeAcUsb.Adapter
       _hidCommandFactory.MessageHandler += (s, e) => { _logger.Debug(e.Message); };
       IoCContainer.Resolve<IFileService>().MessageHandler += (s, e) => { _logger.Debug(e.Message); };
       IoCContainer.Resolve<IScriptService>().MessageHandler += (s, e) => { _logger.Debug(e.Message); };
+      IoCContainer.Resolve<IScriptService>().DiagnosticsHandler += (s, e) => { IoCContainer.Resolve<IDiagnosticsService>().SaveCommandBundle(e.Payload); };
     }
 
     private void ConfigureServices(Container iocContainer)
@@ -118,14 +119,14 @@ namespace Selnovik.TeleshakeAcUsb.Adapter
       iocContainer.Register<IHidDeviceFactory, HidDeviceFactory>(Reuse.ScopedOrSingleton);
       iocContainer.Register<IHidDeviceBuilder, HidDeviceBuilder>(Reuse.ScopedOrSingleton);
       iocContainer.Register<IDeviceDefinitionRepository, DeviceDefinitionRepository>(Reuse.ScopedOrSingleton);
-      iocContainer.Register<IHidDeviceRepository, HidDeviceStaticRepository>(Reuse.Singleton);
+      iocContainer.Register<IHidDeviceRepository<TransactionResultMessage, SelnovikHidDevice>, HidDeviceStaticRepository>(Reuse.Singleton);
       iocContainer.Register<IMessageTransformationService, MessageTransformationService>();
       iocContainer.Register<IExecutionService, ExecutionService>(Reuse.Singleton);
       iocContainer.Register<IFileService, FileService>(Reuse.Singleton);
-      iocContainer.Register<IPasswordService, PasswordService>(Reuse.Singleton);
+      iocContainer.Register<IPasswordService, PasswordServiceDummy>(Reuse.Singleton);
       iocContainer.Register<IScriptService, ScriptService>(Reuse.Singleton);
       iocContainer.Register<IScriptCalculationService, ScriptCalculationService>(Reuse.ScopedOrSingleton);
-      iocContainer.Register<IDiagnosticsRepository, DiagnosticsFileRepository>(Reuse.Singleton);
+      iocContainer.Register<IDiagnosticsRepository<TransactionResultMessage, DiagnosticDevice, CommandBundle>, DiagnosticsFileRepository>(Reuse.Singleton);
       iocContainer.Register<ICompositeCommandFactory, CompositeCommandFactory>();
       iocContainer.Register<IDiagnosticsService, DiagnosticsService>(Reuse.Singleton);
       iocContainer.Register<IScriptFactory, ScriptFactory>();

@@ -3,10 +3,12 @@
  * There is no USB hardware on the build and test machines, so this small library plays the
  * hidapi entry points that Selnovik.HidApi declares (NativeLinuxMethods) and simulates the
  * units behind them:
- *   - two shaker units (vendor 0x34CE, product 0x3702),
+ *   - two shaker units (vendor 0x34CE, product 0x3702) that answer the command set of
+ *     CommandDefinitions.json from a small state (supply, heater, shaker, clamps, errors, files),
  *   - one STC/MTC module (vendor 0x03EB, product 0x2023) that echoes every message.
  * Memory layouts follow Selnovik.HidApi.Native.HidApiTypes; strings marked LPWStr are UTF-16.
- * The hidstub_* functions are control functions for tests (plug and unplug a unit).
+ * The hidstub_* functions are control functions for tests: plug and unplug a unit, set its supply
+ * voltage, raise an error code, read back an uploaded file and count restarts.
  * It is not the real hidapi and talks to no device.
  */
 #include <pthread.h>
@@ -15,10 +17,14 @@
 #include <string.h>
 #include <time.h>
 
+unsigned char *SHA1(const unsigned char *data, size_t length, unsigned char *digest); /* libcrypto */
+
 #define REQUEST_LENGTH 65
 #define REPLY_LENGTH 64
 #define STC_PACKET_LENGTH 8
 #define QUEUE_LENGTH 64
+#define MAX_ERRORS 8
+#define MAX_HISTORY 32
 
 /* HidApiTypes.HID_DEVICE_INFO */
 struct hid_device_info {
@@ -43,6 +49,7 @@ struct hid_api_version {
 };
 
 enum unit_kind { SHAKER, STC_MTC };
+enum clamps { CLAMPS_OPEN = 1, CLAMPS_CLOSED = 2 };
 
 struct unit {
     const char *path;
@@ -52,11 +59,34 @@ struct unit {
     const char *product;
     enum unit_kind kind;
     int plugged;
+    /* the state of a shaker unit */
+    uint32_t article;
+    float voltage;
+    int heater_on;
+    float target_temperature;
+    int shaker_on;
+    int16_t target_speed;
+    int clockwise;
+    int clamps;
+    int positioner_on;
+    unsigned char active[MAX_ERRORS];
+    int active_count;
+    unsigned char fresh[MAX_ERRORS];
+    int fresh_count;
+    struct { unsigned char code; uint32_t seconds; } history[MAX_HISTORY];
+    int history_count;
+    uint32_t counters[4]; /* commands handled, shaker starts, heater starts, clamp movements */
+    time_t started;
+    int restarts;
+    int file_open;
+    char file_name[52];
+    unsigned char file[65536];
+    int file_length;
 };
 
 static struct unit units[] = {
-    { "hidstub:shaker:1", 0x34CE, 0x3702, "00012345", "Teleshake AC USB", SHAKER, 1 },
-    { "hidstub:shaker:2", 0x34CE, 0x3702, "00067890", "Teleshake AC USB", SHAKER, 1 },
+    { "hidstub:shaker:1", 0x34CE, 0x3702, "00012345", "Teleshake AC USB", SHAKER, 1, 7100182, 24.0f, .target_temperature = 37.0f, .clockwise = 1, .clamps = CLAMPS_OPEN },
+    { "hidstub:shaker:2", 0x34CE, 0x3702, "00067890", "Teleshake AC USB", SHAKER, 1, 7100183, 24.0f, .target_temperature = 37.0f, .clockwise = 1, .clamps = CLAMPS_OPEN },
     { "hidstub:stcmtc:1", 0x03EB, 0x2023, "00000001", "STC/MTC Module", STC_MTC, 1 },
 };
 #define UNIT_COUNT ((int)(sizeof(units) / sizeof(units[0])))
@@ -117,15 +147,194 @@ static void enqueue(hid_device *dev, const unsigned char *data, int length)
 /* ---- the units ---- */
 
 /* A shaker unit answers each 65-byte request (report id, command bytes, status, parameters) with
- * a 64-byte reply (command bytes, status, values). */
+ * a 64-byte reply (command bytes, status, values), following the command set of
+ * 006_SelnovikTeleshakeAcUsb/src/CommandDefinitions.json. */
+enum status { OK = 0, NOT_EXECUTABLE = 3, UNKNOWN = 4, WRONG_PARAMETER = 5, WRONG_KEY = 8 };
+#define READ 0x52
+#define SET 0x53
+#define ACTIVATE 0x41
+#define ROOM_TEMPERATURE 22.5f
+
+static uint32_t operating_seconds(struct unit *u)
+{
+    return (uint32_t)(time(NULL) - u->started);
+}
+
+static void add_code(unsigned char *list, int *count, unsigned char code)
+{
+    if (*count < MAX_ERRORS)
+        list[(*count)++] = code;
+}
+
+static void raise_error(struct unit *u, unsigned char code)
+{
+    add_code(u->active, &u->active_count, code);
+    add_code(u->fresh, &u->fresh_count, code);
+    if (u->history_count < MAX_HISTORY) {
+        u->history[u->history_count].code = code;
+        u->history[u->history_count++].seconds = operating_seconds(u);
+    }
+}
+
+static int list_errors(unsigned char *values, unsigned char *list, int *count)
+{
+    values[0] = (unsigned char)*count;
+    memcpy(values + 1, list, *count);
+    return 1 + *count;
+}
+
+/* The key of PasswordServiceDummy.GetDevKey: the first eight bytes of the SHA-1 of the serial
+ * number's four bytes (little-endian). */
+static int key_matches(struct unit *u, const unsigned char *key)
+{
+    uint32_t serial = (uint32_t)strtoul(u->serial, NULL, 10);
+    unsigned char bytes[4] = { serial & 0xFF, (serial >> 8) & 0xFF, (serial >> 16) & 0xFF, serial >> 24 };
+    unsigned char digest[20];
+    SHA1(bytes, sizeof(bytes), digest);
+    return memcmp(digest, key, 8) == 0;
+}
+
+/* SZZ: sub-command, 8-byte key, then the sub-command's data. */
+static int file_command(struct unit *u, const unsigned char *p, unsigned char *values)
+{
+    values[0] = p[0];
+    if (!key_matches(u, p + 1))
+        return WRONG_KEY;
+    const unsigned char *data = p + 9;
+    switch (p[0]) {
+    case 2: /* FileOpenWrite: storage location, path */
+        if (data[0] > 1)
+            return WRONG_PARAMETER;
+        memset(u->file_name, 0, sizeof(u->file_name));
+        memcpy(u->file_name, data + 1, 51);
+        u->file_length = 0;
+        u->file_open = 1;
+        return OK;
+    case 4: /* FileWrite: length, up to 51 bytes */
+        if (!u->file_open)
+            return NOT_EXECUTABLE;
+        if (data[0] > 51 || u->file_length + data[0] > (int)sizeof(u->file))
+            return WRONG_PARAMETER;
+        memcpy(u->file + u->file_length, data + 1, data[0]);
+        u->file_length += data[0];
+        return OK;
+    case 5: /* FileClose */
+        if (!u->file_open)
+            return NOT_EXECUTABLE;
+        u->file_open = 0;
+        return OK;
+    default:
+        return UNKNOWN;
+    }
+}
+
+static int shaker_command(struct unit *u, unsigned char type, unsigned char sub, const unsigned char *p, unsigned char *values)
+{
+    float f;
+    int16_t speed;
+    int32_t rpm;
+    uint32_t n;
+
+    if (type == READ) {
+        switch (sub) {
+        case 0x01: list_errors(values, u->active, &u->active_count); return OK; /* REC */
+        case 0x02: list_errors(values, u->fresh, &u->fresh_count); u->fresh_count = 0; return OK; /* RNE */
+        case 0x03: values[0] = 0; memcpy(values + 1, &u->voltage, 4); return OK; /* RHV */
+        case 0x04: /* RAT */
+            if (p[0] > 1)
+                return WRONG_PARAMETER;
+            f = u->heater_on ? u->target_temperature : ROOM_TEMPERATURE - 0.1f * p[0];
+            values[0] = p[0];
+            memcpy(values + 1, &f, 4);
+            return OK;
+        case 0x05: rpm = u->shaker_on ? u->target_speed : 0; memcpy(values, &rpm, 4); return OK; /* RSR */
+        case 0x06: values[0] = (unsigned char)u->clamps; return OK; /* RCS */
+        case 0x07: values[0] = 1; values[1] = 4; values[2] = 2; return OK; /* RFV */
+        case 0x08: n = u->article; memcpy(values, &n, 4); return OK; /* RAN */
+        case 0x09: /* RED */
+            if (p[0] >= u->history_count)
+                return WRONG_PARAMETER;
+            values[0] = u->history[p[0]].code;
+            memcpy(values + 1, &u->history[p[0]].seconds, 4);
+            return OK;
+        case 0x0A: case 0x0B: case 0x0C: case 0x0D: /* RDC, RMC, RHC, RCC */
+            memcpy(values, &u->counters[sub - 0x0A], 4);
+            return OK;
+        case 0x0E: values[0] = (unsigned char)u->heater_on; return OK; /* RTE */
+        case 0x0F: values[0] = (unsigned char)u->shaker_on; return OK; /* RSE */
+        case 0x10: values[0] = (unsigned char)u->positioner_on; return OK; /* RPE */
+        }
+    } else if (type == SET) {
+        switch (sub) {
+        case 0x01: u->active_count = 0; return OK; /* SEC */
+        case 0x02: /* STT */
+            memcpy(&f, p, 4);
+            if (!(f >= 20.0f && f <= 95.0f))
+                return WRONG_PARAMETER;
+            u->target_temperature = f;
+            memcpy(values, &f, 4);
+            return OK;
+        case 0x03: /* SSR */
+            memcpy(&speed, p, 2);
+            if (speed < 0 || speed > 3000)
+                return WRONG_PARAMETER;
+            u->target_speed = speed;
+            memcpy(values, &speed, 2);
+            return OK;
+        case 0x04: /* SRD */
+            if (p[0] > 1)
+                return WRONG_PARAMETER;
+            u->clockwise = values[0] = p[0];
+            return OK;
+        case 0x05: /* SRS: restart */
+            u->heater_on = u->shaker_on = u->positioner_on = u->file_open = 0;
+            u->restarts++;
+            return OK;
+        case 0x06: return file_command(u, p, values); /* SZZ */
+        }
+    } else if (type == ACTIVATE && sub >= 0x01 && sub <= 0x04) {
+        if (p[0] > 1)
+            return WRONG_PARAMETER;
+        switch (sub) {
+        case 0x01: /* ATE */
+            if (p[0] && !u->heater_on)
+                u->counters[2]++;
+            u->heater_on = p[0];
+            break;
+        case 0x02: /* ASE: the shaker starts only with closed clamps */
+            if (p[0] && u->clamps != CLAMPS_CLOSED)
+                return NOT_EXECUTABLE;
+            if (p[0] && !u->shaker_on)
+                u->counters[1]++;
+            u->shaker_on = p[0];
+            break;
+        case 0x03: /* ACE: 1 closes, 0 opens */
+            if (u->shaker_on)
+                return NOT_EXECUTABLE;
+            if (u->clamps != (p[0] ? CLAMPS_CLOSED : CLAMPS_OPEN))
+                u->counters[3]++;
+            u->clamps = p[0] ? CLAMPS_CLOSED : CLAMPS_OPEN;
+            break;
+        case 0x04: u->positioner_on = p[0]; break; /* APE */
+        }
+        values[0] = p[0];
+        return OK;
+    }
+    return UNKNOWN;
+}
+
 static void shaker_answer(hid_device *dev, const unsigned char *data, size_t length)
 {
+    unsigned char request[REQUEST_LENGTH] = { 0 };
     unsigned char reply[REPLY_LENGTH] = { 0 };
-    if (length < 4)
-        return;
-    reply[0] = data[1];
-    reply[1] = data[2];
-    reply[2] = 4; /* HIDCommandUnknown */
+    struct unit *u = dev->unit;
+    memcpy(request, data, length < REQUEST_LENGTH ? length : REQUEST_LENGTH);
+    if (!u->started)
+        u->started = time(NULL);
+    u->counters[0]++;
+    reply[0] = request[1];
+    reply[1] = request[2];
+    reply[2] = (unsigned char)shaker_command(u, request[1], request[2], request + 4, reply + 3);
     enqueue(dev, reply, REPLY_LENGTH);
 }
 
@@ -397,4 +606,54 @@ int hidstub_plug(const char *path, int plugged)
     }
     pthread_mutex_unlock(&lock);
     return u ? 0 : -1;
+}
+
+static struct unit *locked_unit(const char *path)
+{
+    pthread_mutex_lock(&lock);
+    return find_unit(path);
+}
+
+/* Sets the supply voltage that RHV reports. */
+int hidstub_set_voltage(const char *path, float volts)
+{
+    struct unit *u = locked_unit(path);
+    if (u)
+        u->voltage = volts;
+    pthread_mutex_unlock(&lock);
+    return u ? 0 : -1;
+}
+
+/* Raises an error code: it becomes active (REC), new (RNE) and part of the history (RED). */
+int hidstub_raise_error(const char *path, int code)
+{
+    struct unit *u = locked_unit(path);
+    if (u)
+        raise_error(u, (unsigned char)code);
+    pthread_mutex_unlock(&lock);
+    return u ? 0 : -1;
+}
+
+/* Copies the path of the last uploaded file into name (52 bytes) and up to length of its bytes
+ * into data; returns the file's length, or -1 for an unknown path. */
+int hidstub_file(const char *path, char *name, unsigned char *data, int length)
+{
+    struct unit *u = locked_unit(path);
+    int result = -1;
+    if (u) {
+        memcpy(name, u->file_name, sizeof(u->file_name));
+        memcpy(data, u->file, u->file_length < length ? u->file_length : length);
+        result = u->file_length;
+    }
+    pthread_mutex_unlock(&lock);
+    return result;
+}
+
+/* The number of restarts (SRS) of the unit, or -1 for an unknown path. */
+int hidstub_restarts(const char *path)
+{
+    struct unit *u = locked_unit(path);
+    int result = u ? u->restarts : -1;
+    pthread_mutex_unlock(&lock);
+    return result;
 }

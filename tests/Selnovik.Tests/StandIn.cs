@@ -19,6 +19,18 @@ namespace Selnovik.Tests
         [DllImport("libhidapi-libusb", EntryPoint = "hidstub_plug")]
         public static extern int Plug(string path, int plugged);
 
+        [DllImport("libhidapi-libusb", EntryPoint = "hidstub_set_voltage")]
+        public static extern int SetVoltage(string path, float volts);
+
+        [DllImport("libhidapi-libusb", EntryPoint = "hidstub_raise_error")]
+        public static extern int RaiseError(string path, int code);
+
+        [DllImport("libhidapi-libusb", EntryPoint = "hidstub_file")]
+        public static extern int File(string path, byte[] name, byte[] data, int length);
+
+        [DllImport("libhidapi-libusb", EntryPoint = "hidstub_restarts")]
+        public static extern int Restarts(string path);
+
         public static async Task WaitUntil(Func<bool> condition, int timeoutInMilliseconds = 5000)
         {
             var watch = Stopwatch.StartNew();

@@ -6,6 +6,6 @@ namespace Selnovik.TeleshakeAcUsb.Services
 {
     public interface IDeviceStatusService
     {
-        Task<bool> Has24V(IUsbDevice device, double toleranceLow, double toleranceHigh, CancellationToken token);
+        Task<bool> Has24V(IUsbDevice device, double toleranceLow = 0.1, double toleranceHigh = 0.1, CancellationToken token = default);
     }
 }

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Main.Services
+namespace Selnovik.TeleshakeAcUsb.Services
 {
     public class PasswordServiceDummy : IPasswordService, IMessageHandler
     {
