@@ -84,6 +84,16 @@ namespace Selnovik.Tests
             Assert.Equal(before, DiagnosticsLines().Length);
         }
 
+        [Fact]
+        public async Task The_default_script_of_the_application_loads()
+        {
+            var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "DefaultScript.json"));
+            var loaded = await _scriptFactory.LoadJsonScript(json, CancellationToken.None, _fixture.Unit(StandIn.Shaker1));
+
+            Assert.True(loaded.Result.Success, loaded.Result.Message);
+            Assert.Equal(6, loaded.Script.RootScriptElement.Children.Count);
+        }
+
         [Theory]
         [InlineData("[ { \"SelectedCommand\": ", "Invalid script")]
         [InlineData("[ { \"Children\": [ { \"SelectedCommand\": \"XYZ\" } ] } ]", "Unknown command 'XYZ'")]

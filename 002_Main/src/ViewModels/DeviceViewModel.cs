@@ -560,12 +560,12 @@ public class DeviceViewModel : BindableBase
                 return;
             }
             
-            // The limits are the MinValue and MaxValue validators of the first STT parameter in
+            // The limits are the Min and Max validators of the first STT parameter in
             // the command definitions, and Single throws unless each type appears exactly once.
             // For example, if the minimum payload were 4, entering 2 would show the warning and
             // put the last accepted value back into both the number and the text box.
             var validators = this._commandDefinitionService.CommandDefinitions["STT"].Parameters[0].Validators;
-            var minTemperature = double.Parse(validators.Single(x => x.ValidatorType == $"{ValidatorType.MinValue}")
+            var minTemperature = double.Parse(validators.Single(x => x.ValidatorType == $"{ValidatorType.Min}")
                 .Payload);
 
             if (minTemperature > this.TargetTemperature)
@@ -581,7 +581,7 @@ public class DeviceViewModel : BindableBase
                 return;
             }
 
-            var maxTemperature = double.Parse(validators.Single(x => x.ValidatorType == $"{ValidatorType.MaxValue}")
+            var maxTemperature = double.Parse(validators.Single(x => x.ValidatorType == $"{ValidatorType.Max}")
                 .Payload);
 
             if (maxTemperature < this.TargetTemperature)
@@ -1372,7 +1372,7 @@ public class DeviceViewModel : BindableBase
                         var firmwareUpdateResponse = await this._fileService.UploadFileSystemItem(
                             this.Device,
                             softwareUpdateFileItem,
-                            StorageLocation.SystemFlash,
+                            StorageLocation.Flash,
                             cts.Token);
 
                         // The key is removed whether the upload succeeded or failed. SRS is sent
@@ -1902,11 +1902,11 @@ public class DeviceViewModel : BindableBase
                 this._ctsRotation = new CancellationTokenSource();
 
                 this.Log($"Reading Clamp Status on Device {this.Device}");
-                // Starting requires closed clamps. An unknown status aborts, and an open clamp is
+                // Starting requires closed clamps. An error status aborts, and an open clamp is
                 // closed first and must then report Closed.
                 var clampStatus = await this._executionService.GetClampStatus(Device, this._ctsClamping.Token);
 
-                if (clampStatus is ClampStatus.Unknown)
+                if (clampStatus is ClampStatus.Error)
                 {
                     this.Log($"Invalid Clamp Status '{clampStatus}' on Device {this.Device} ! Operation cancelled !");
                     return;
@@ -1958,7 +1958,7 @@ public class DeviceViewModel : BindableBase
     
     /// <summary>
     /// Cancels the rotation token, then sends ASE with parameter 0 under a COMMAND_TIMEOUT token
-    /// and logs the status byte. IsRotating is cleared only if the reply is Ok, echoes the ASE
+    /// and logs the status byte. IsRotating is cleared only if the reply is HIDCommandOk, echoes the ASE
     /// command bytes and carries 0 as its first value; any other reply leaves the flag set.
     /// Exceptions are logged rather than passed on.
     /// </summary>
@@ -1986,7 +1986,7 @@ public class DeviceViewModel : BindableBase
 
             this.Log($"Stopped Shaking on Device {this.Device} => Status Byte: {message}");
 
-            if (response.MessageStatus == MessageStatus.Ok && response.Command.SequenceEqual(_cmd_ASE) &&
+            if (response.MessageStatus == MessageStatus.HIDCommandOk && response.Command.SequenceEqual(_cmd_ASE) &&
                 response.Values[0] == 0)
             {
                 this.IsRotating = false;
@@ -2151,7 +2151,7 @@ public class DeviceViewModel : BindableBase
     });
     
     /// <summary>
-    /// Reads RAT with parameter 0 and then with parameter 2, each with its own COMMAND_TIMEOUT
+    /// Reads RAT with parameter 0 and then with parameter 1, each with its own COMMAND_TIMEOUT
     /// token. Every reply whose command bytes match RAT has its beautified text put at the top of
     /// ErrorMessages, so the second reading ends up above the first.
     /// </summary>
@@ -2168,7 +2168,7 @@ public class DeviceViewModel : BindableBase
         }
 
         cts = new CancellationTokenSource(COMMAND_TIMEOUT);
-        var sensor2Response = await this._executionService.ExecuteAsync(Device, "RAT", "2", cts.Token, 1000);
+        var sensor2Response = await this._executionService.ExecuteAsync(Device, "RAT", "1", cts.Token, 1000);
         if (sensor2Response.Command.SequenceEqual(_cmd_RAT))
         {
             var str = this._messageTransformationService.BeautifyResponse(sensor2Response, true);

@@ -1,8 +1,8 @@
 /*
  * Keeps the list of attached shaker units in step with the HID device manager and runs commands
  * published on the event aggregator against the selected unit. Each device search event goes
- * through the dispatcher to a rebuild that adds view models for new paths, refreshes every unit's
- * 24 V state, drops units whose path is gone and selects the first unit if none is selected. A
+ * through the dispatcher to a rebuild that adds view models for new paths, drops units whose path
+ * is gone, refreshes the 24 V state of the rest and selects the first unit if none is selected. A
  * published GenericCommand runs its own command and then each child in order, awaiting each reply
  * before sending the next. Every reply is split, logged on the selected unit and, for REC and RNE
  * replies, turned into one error entry per reported error byte.
@@ -162,12 +162,12 @@ namespace Main.ViewModels
         {
             var errorMessages = new List<string>();
             // Every byte after the first four is read as one error code. Each code other than
-            // KeineFehler is looked up in ErrorCodeDescriptionMap and listed with its number.
+            // NoError is looked up in ErrorCodeDescriptionMap and listed with its number.
             foreach (var errorByte in response.Bytes.Skip(4).ToList())
             {
                 var errorCode = (ErrorCodes)Convert.ToInt32(errorByte);
 
-                if (errorCode != ErrorCodes.KeineFehler)
+                if (errorCode != ErrorCodes.NoError)
                     errorMessages.Add($"{TeleshakeAcUsbConstants.ErrorCodeDescriptionMap[errorCode]} (Errorcode {(int)errorCode})");
             }
 
@@ -197,8 +197,8 @@ namespace Main.ViewModels
 
             for (int i = 0; i < Devices.Count; i++)
             {
-                Devices[i].Has24V = await _deviceStatusService.Has24V(Devices[i].Device);
-
+                // A unit that is no longer attached is dropped before its 24 V state is read,
+                // since reading an unplugged unit fails.
                 var exists = _hidDeviceManager.Devices.Any(x => x.Path == Devices[i].Device.Path);
                 if (!exists)
                 {
@@ -206,7 +206,10 @@ namespace Main.ViewModels
                     // Step back after RemoveAt so the element that shifted into index i is not
                     // skipped.
                     i--;
+                    continue;
                 }
+
+                Devices[i].Has24V = await _deviceStatusService.Has24V(Devices[i].Device);
             }
 
             // An existing selection is kept; only an empty selection falls back to the first unit.
