@@ -48,7 +48,8 @@ namespace Prism.Commands
     {
         private readonly Action _execute;
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>The command can always execute, so this never fires.</summary>
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public DelegateCommand(Action execute)
         {

@@ -87,6 +87,33 @@ namespace Selnovik.Tests
         }
 
         [Fact]
+        public async Task A_failed_exchange_is_reported_and_gives_no_reply()
+        {
+            var unit = _fixture.Unit(StandIn.Shaker2);
+            var manager = _context.HidDeviceManager;
+            var request = _context.CommandFactory.GetRequest("RHV", "");
+            var messages = new List<string>();
+            _execution.MessageHandler += (_, e) => { lock (messages) messages.Add(e.Message); };
+
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => manager.ResponseByRequest("no:such:unit", request, _none));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => manager.ResponseByRequest(unit.Path, request, new CancellationToken(true)));
+
+            StandIn.Plug(StandIn.Shaker2, 0);
+            try
+            {
+                Assert.Null(await _execution.ExecuteAsync(unit, "RHV", "", _none));
+                Assert.False(await _execution.HasPowerSupplyAsync(unit));
+                Assert.Contains(messages, x => x.StartsWith("67890: RHV failed"));
+            }
+            finally
+            {
+                StandIn.Plug(StandIn.Shaker2, 1);
+            }
+
+            Assert.NotNull(await _execution.ExecuteAsync(unit, "RHV", "", _none));
+        }
+
+        [Fact]
         public async Task Device_information_gives_firmware_version_and_a_known_article_number()
         {
             var unit = _fixture.Unit(StandIn.Shaker1);
