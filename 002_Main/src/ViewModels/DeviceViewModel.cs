@@ -1958,8 +1958,8 @@ public class DeviceViewModel : BindableBase
     
     /// <summary>
     /// Cancels the rotation token, then sends ASE with parameter 0 under a COMMAND_TIMEOUT token
-    /// and logs the status byte. IsRotating is cleared only if the reply is HIDCommandOk, echoes the ASE
-    /// command bytes and carries 0 as its first value; any other reply leaves the flag set.
+    /// and logs the status byte. IsRotating is cleared only if the reply is HIDCommandOk, echoes
+    /// the ASE command bytes and carries 0 as its first value; any other reply leaves the flag set.
     /// Exceptions are logged rather than passed on.
     /// </summary>
     private async Task StopRotationInternal()
