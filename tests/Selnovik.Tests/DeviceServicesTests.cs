@@ -10,6 +10,7 @@ using Selnovik.HidDevice.Shared.Domain;
 using Selnovik.TeleshakeAcUsb;
 using Selnovik.TeleshakeAcUsb.Adapter;
 using Selnovik.TeleshakeAcUsb.Communication;
+using Selnovik.TeleshakeAcUsb.Communication.Messages;
 using Selnovik.TeleshakeAcUsb.Device;
 using Selnovik.TeleshakeAcUsb.Device.FileSystem;
 using Selnovik.TeleshakeAcUsb.Services;
@@ -111,6 +112,17 @@ namespace Selnovik.Tests
             }
 
             Assert.NotNull(await _execution.ExecuteAsync(unit, "RHV", "", _none));
+        }
+
+        [Fact]
+        public async Task A_wait_cut_short_after_the_reply_still_gives_the_reply()
+        {
+            using var stop = new CancellationTokenSource();
+            EventHandler<MessageEventArgs> replied = (_, e) => { if (e.Message.StartsWith("67890: RSR =>")) stop.Cancel(); };
+            _execution.MessageHandler += replied;
+
+            Assert.NotNull(await _execution.ExecuteAsync(_fixture.Unit(StandIn.Shaker2), "RSR", "", stop.Token, 60000));
+            _execution.MessageHandler -= replied;
         }
 
         [Fact]

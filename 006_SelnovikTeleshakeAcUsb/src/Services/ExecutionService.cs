@@ -42,10 +42,11 @@ namespace Selnovik.TeleshakeAcUsb.Services
                 var response = new Response(await _hidDeviceManager.ResponseByRequest(device.Path, getRequest(), token));
                 OnSendMessage(new MessageEventArgs($"{device.ShortName}: {cmd} => {response.MessageStatus}"));
 
-                // The time the unit needs to carry the command out.
+                // The time the unit needs to carry the command out; a cancelled wait ends early and
+                // the reply received is still returned.
                 if (delayInMilliseconds > 0)
                 {
-                    await Task.Delay(delayInMilliseconds, token);
+                    await Task.Delay(delayInMilliseconds, token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
                 }
 
                 return response;
