@@ -1337,7 +1337,7 @@ public class DeviceViewModel : BindableBase
                     // once the upload call returns.
                     var devKey = this._passwordService.GetDevKey(serial); // Create deviceKey temporalByPass
 
-                    this._passwordService.PasswordMap.Add(this.Device.Path, devKey);
+                    this._passwordService.PasswordMap[this.Device.Path] = devKey;
 
                     if (this._passwordService.PasswordMap.ContainsKey(this.Device.Path))
                     {
