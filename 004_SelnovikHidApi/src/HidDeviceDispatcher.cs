@@ -80,7 +80,7 @@ namespace Selnovik.HidApi
                         var deviceInfo = Marshal.PtrToStructure<HidApiTypes.HID_DEVICE_INFO>(deviceInfoPtr);
                         HidDevice device = _hidDeviceFactory.GetDevice(deviceInfo);
 
-                        HidDeviceMap.Add(deviceInfo.path, device);
+                        HidDeviceMap[deviceInfo.path] = device;
 
 
                         deviceInfoPtr = deviceInfo.next;

@@ -46,7 +46,7 @@ namespace Selnovik.HidApi
                                     Marshal.PtrToStructure<HidApiTypes.HID_DEVICE_INFO>(deviceInfoPtr);
                                 var device = _hidDeviceFactory.GetDevice(deviceInfo);
 
-                                uidToDeviceMapForResponsiveDevices.Add(deviceInfo.path, device);
+                                uidToDeviceMapForResponsiveDevices[deviceInfo.path] = device;
 
                                 if (!HidDeviceMap.ContainsKey(deviceInfo.path))
                                 {
@@ -69,6 +69,8 @@ namespace Selnovik.HidApi
                     {
                         if (HidDeviceMap.Count > 0)
                         {
+                            foreach (var device in HidDeviceMap.Values)
+                                device.Dispose();
                             HidDeviceMap.Clear();
                             this.HidDevicesCollectionChanged?.Invoke();
                         }
@@ -79,6 +81,7 @@ namespace Selnovik.HidApi
                         {
                             if (!previouslyFoundinSucceedingSearch.Contains(uuid))
                             {
+                                HidDeviceMap[uuid].Dispose();
                                 HidDeviceMap.Remove(uuid);
                                 this.HidDevicesCollectionChanged?.Invoke();
                             }

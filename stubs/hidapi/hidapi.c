@@ -7,6 +7,8 @@
  *     CommandDefinitions.json from a small state (supply, heater, shaker, clamps, errors, files),
  *   - one STC/MTC module (vendor 0x03EB, product 0x2023) that echoes every message.
  * Memory layouts follow Selnovik.HidApi.Native.HidApiTypes; strings marked LPWStr are UTF-16.
+ * hid_error and hid_open take and give wchar_t strings, and feature reports are numbered by their
+ * first byte, as hidapi declares them.
  * The hidstub_* functions are control functions for tests: plug and unplug a unit, set its supply
  * voltage, raise an error code, read back an uploaded file and count restarts.
  * It is not the real hidapi and talks to no device.
@@ -16,6 +18,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <wchar.h>
 
 unsigned char *SHA1(const unsigned char *data, size_t length, unsigned char *digest); /* libcrypto */
 
@@ -99,7 +102,7 @@ struct hid_device_ {
     int nonblocking;
     int closed;
     int readers;
-    const char *error;
+    const wchar_t *error;
     unsigned char queue[QUEUE_LENGTH][REPLY_LENGTH];
     int queue_lengths[QUEUE_LENGTH];
     int queue_head;
@@ -113,7 +116,7 @@ typedef struct hid_device_ hid_device;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t arrived = PTHREAD_COND_INITIALIZER;
-static const char *global_error = "";
+static const wchar_t *global_error = L"";
 
 static struct unit *find_unit(const char *path)
 {
@@ -449,22 +452,29 @@ hid_device *hid_open_path(const char *path)
     if (u && u->plugged) {
         dev = calloc(1, sizeof(*dev));
         dev->unit = u;
-        dev->error = "";
-        global_error = "";
+        dev->error = L"";
+        global_error = L"";
     } else {
-        global_error = "Device not found";
+        global_error = L"Device not found";
     }
     pthread_mutex_unlock(&lock);
     return dev;
 }
 
-hid_device *hid_open(unsigned short vendor_id, unsigned short product_id, const char *serial_number)
+static int serial_equals(const wchar_t *wide, const char *serial)
+{
+    while (*serial && *wide == (unsigned char)*serial)
+        wide++, serial++;
+    return *wide == 0 && *serial == 0;
+}
+
+hid_device *hid_open(unsigned short vendor_id, unsigned short product_id, const wchar_t *serial_number)
 {
     for (int i = 0; i < UNIT_COUNT; i++)
         if (units[i].vendor_id == vendor_id && units[i].product_id == product_id && units[i].plugged &&
-            (!serial_number || strcmp(serial_number, units[i].serial) == 0))
+            (!serial_number || serial_equals(serial_number, units[i].serial)))
             return hid_open_path(units[i].path);
-    global_error = "Device not found";
+    global_error = L"Device not found";
     return NULL;
 }
 
@@ -481,7 +491,7 @@ void hid_close(hid_device *dev)
         free(dev);
 }
 
-const char *hid_error(hid_device *dev)
+const wchar_t *hid_error(hid_device *dev)
 {
     return dev ? dev->error : global_error;
 }
@@ -498,11 +508,11 @@ int hid_write(hid_device *dev, const unsigned char *data, size_t length)
 {
     pthread_mutex_lock(&lock);
     if (!dev->unit->plugged) {
-        dev->error = "Device unplugged";
+        dev->error = L"Device unplugged";
         pthread_mutex_unlock(&lock);
         return -1;
     }
-    dev->error = "";
+    dev->error = L"";
     if (dev->unit->kind == STC_MTC)
         stc_receive(dev, data, length);
     else
@@ -529,7 +539,7 @@ int hid_read_timeout(hid_device *dev, unsigned char *data, size_t length, int mi
     int result = 0;
     for (;;) {
         if (dev->closed || !dev->unit->plugged) {
-            dev->error = dev->closed ? "Device closed" : "Device unplugged";
+            dev->error = dev->closed ? L"Device closed" : L"Device unplugged";
             result = -1;
             break;
         }
@@ -566,7 +576,7 @@ int hid_get_input_report(hid_device *dev, unsigned char *data, size_t length)
     return hid_read_timeout(dev, data, length, 0);
 }
 
-int hid_send_feature_report(hid_device *dev, const char *data, size_t length)
+int hid_send_feature_report(hid_device *dev, const unsigned char *data, size_t length)
 {
     pthread_mutex_lock(&lock);
     dev->feature_length = length < REPLY_LENGTH ? (int)length : REPLY_LENGTH;
@@ -579,7 +589,12 @@ int hid_get_feature_report(hid_device *dev, unsigned char *data, size_t length)
 {
     pthread_mutex_lock(&lock);
     int result = dev->feature_length < (int)length ? dev->feature_length : (int)length;
-    memcpy(data, dev->feature, result);
+    if (result == 0 || data[0] != dev->feature[0]) {
+        dev->error = L"No feature report with that number";
+        result = -1;
+    } else {
+        memcpy(data, dev->feature, result);
+    }
     pthread_mutex_unlock(&lock);
     return result;
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Selnovik.HidApi;
 using Selnovik.HidApi.Devices;
+using Selnovik.HidApi.Native;
 using Selnovik.HidApi.Services;
 using Selnovik.HidApi.Services.Search;
 using Xunit;
@@ -41,6 +42,7 @@ namespace Selnovik.Tests
             var shakers = dispatcher.SearchDevices(0x34CE, 0x3702);
             Assert.Equal(new[] { StandIn.Shaker1, StandIn.Shaker2 }, shakers.Keys.OrderBy(x => x));
             Assert.Empty(NewDispatcher().SearchDevices(0xC251, 0x3702));
+            Assert.Equal(3, NewDispatcher().SearchDevices(new[] { new DeviceDefinition(0x34CE, 0x3702), new DeviceDefinition(0, 0) }).Count);
 
             var device = dispatcher.OpenDevice(StandIn.Shaker2, out var message);
             Assert.Equal(string.Empty, message);
@@ -75,7 +77,7 @@ namespace Selnovik.Tests
             try
             {
                 StandIn.Plug(StandIn.Shaker2, 0);
-                Assert.Throws<InvalidOperationException>(() => device.Write(new byte[65]));
+                Assert.Equal("Could not write data: Device unplugged", Assert.Throws<InvalidOperationException>(() => device.Write(new byte[65])).Message);
                 Assert.Throws<InvalidOperationException>(() => device.Read(out _));
                 Assert.DoesNotContain(StandIn.Shaker2, NewDispatcher().SearchDevices().Keys);
             }
@@ -83,6 +85,26 @@ namespace Selnovik.Tests
             {
                 StandIn.Plug(StandIn.Shaker2, 1);
                 device.Dispose();
+            }
+        }
+
+        [Fact]
+        public void A_unit_opens_by_its_serial_and_keeps_a_numbered_feature_report()
+        {
+            var declarations = new HidApiDeclarations(64);
+            var handle = HidApiDeclarations.HidOpen(0x34CE, 0x3702, "00067890");
+            Assert.NotEqual(IntPtr.Zero, handle);
+            try
+            {
+                var report = new byte[] { 5, 0, 200, 128 };
+                Assert.Equal(4, HidApiDeclarations.HidSendFeatureReport(declarations, handle, report, report.Length));
+                Assert.Equal(4, HidApiDeclarations.HidGetFeatureReport(declarations, handle, out var data, 5));
+                Assert.Equal(report, data.Take(4));
+                Assert.Equal(-1, HidApiDeclarations.HidGetFeatureReport(declarations, handle, out _, 6));
+            }
+            finally
+            {
+                HidApiDeclarations.HidClose(handle);
             }
         }
 
@@ -108,7 +130,8 @@ namespace Selnovik.Tests
             dispatcher.HidDevicesCollectionChanged += () => Interlocked.Increment(ref changes);
 
             // The search loop never ends; it is observed and then left running.
-            _ = dispatcher.ContinuousDeviceSearch(new[] { new DeviceDefinition(0x34CE, 0x3702) }, 20);
+            // Both definitions match both shaker units.
+            _ = dispatcher.ContinuousDeviceSearch(new[] { new DeviceDefinition(0x34CE, 0x3702), new DeviceDefinition(0x34CE, 0) }, 20);
             try
             {
                 await StandIn.WaitUntil(() => changes == 2);
@@ -149,6 +172,11 @@ namespace Selnovik.Tests
             Assert.Equal(2, packets.Count);
             Assert.Equal(Encoding.ASCII.GetBytes("ABCDEFG#"), packets[0]);
             Assert.Equal(Encoding.ASCII.GetBytes("HIJKLMNO"), packets[1]);
+
+            // The last byte, the CRC, goes out unchanged like any other, even above 96.
+            var sent = new List<byte[]>();
+            new StcMtcDeviceSplitMessageWriter().Write(Encoding.ASCII.GetBytes("ABCDEFGHIJKLMNx"), 8, sent.Add);
+            Assert.Equal(Encoding.ASCII.GetBytes("HIJKLMNx"), sent[1]);
         }
 
         [Fact]

@@ -92,9 +92,9 @@ namespace Selnovik.HidApi.Native
                 case SupportedOS.WindowsX86:
                     return NativeWindowsMethodsX86.HidOpen(vendorId, productId, serialNumber);
                 case SupportedOS.Linux:
-                    return NativeLinuxMethods.HidOpen(vendorId, productId, serialNumber);
+                    return NativeLinuxMethods.HidOpen(vendorId, productId, ToWideString(serialNumber));
                 case SupportedOS.MacOs:
-                    return NativeOsxMethods.HidOpen(vendorId, productId, serialNumber);
+                    return NativeOsxMethods.HidOpen(vendorId, productId, ToWideString(serialNumber));
                 default:
                     throw new NotSupportedException();
             }
@@ -179,7 +179,7 @@ namespace Selnovik.HidApi.Native
                 default:
                     throw new NotSupportedException();
             }
-            return Marshal.PtrToStringAuto(res);
+            return FromWideString(res);
         }
 
         public static int HidRead(HidApiDeclarations hidApiDeclaration, IntPtr device, out byte[] data)
@@ -295,9 +295,11 @@ namespace Selnovik.HidApi.Native
             return res;
         }
 
-        public static int HidGetFeatureReport(HidApiDeclarations hidApiDeclaration, IntPtr device, out byte[] data)
+        public static int HidGetFeatureReport(HidApiDeclarations hidApiDeclaration, IntPtr device, out byte[] data, byte reportId = 0)
         {
             var bytearray = new byte[hidApiDeclaration._readBufferLength];
+            // hidapi reads the number of the requested report from the first byte.
+            bytearray[0] = reportId;
             int res;
             switch (_os)
             {
@@ -320,7 +322,7 @@ namespace Selnovik.HidApi.Native
             return res;
         }
 
-        public static int HidSendFeatureReport(HidApiDeclarations hidApiDeclaration, IntPtr device, string data, int length)
+        public static int HidSendFeatureReport(HidApiDeclarations hidApiDeclaration, IntPtr device, byte[] data, int length)
         {
             int res;
             switch (_os)
@@ -344,6 +346,28 @@ namespace Selnovik.HidApi.Native
         }
 
 
+        // hidapi's strings are wchar_t: UTF-16 on Windows, UTF-32 on Linux and macOS.
+        private static byte[] ToWideString(string text)
+        {
+            return text == null ? null : Encoding.UTF32.GetBytes(text + "\0");
+        }
+
+        private static string FromWideString(IntPtr text)
+        {
+            if (text == IntPtr.Zero || _os == SupportedOS.WindowsX64 || _os == SupportedOS.WindowsX86)
+            {
+                return Marshal.PtrToStringUni(text);
+            }
+            var length = 0;
+            while (Marshal.ReadInt32(text, length) != 0)
+            {
+                length += 4;
+            }
+            var bytes = new byte[length];
+            Marshal.Copy(text, bytes, 0, length);
+            return Encoding.UTF32.GetString(bytes);
+        }
+
         private class NativeWindowsMethodsX64
         {
             private const string API = "win-X64\\hidapi.dll";
@@ -353,7 +377,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_enumerate", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidEnumerate(ushort vendorId, ushort productId);
             [DllImport(API, EntryPoint = "hid_open", CallingConvention = CallingConvention.Cdecl)]
-            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, string serialNumber);
+            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, [MarshalAs(UnmanagedType.LPWStr)] string serialNumber);
             [DllImport(API, EntryPoint = "hid_close", CallingConvention = CallingConvention.Cdecl)]
             public static extern void HidClose(IntPtr device);
             [DllImport(API, EntryPoint = "hid_free_enumeration", CallingConvention = CallingConvention.Cdecl)]
@@ -365,7 +389,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_open_path", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidOpenPath([MarshalAs(UnmanagedType.LPStr)] string path);
             [DllImport(API, EntryPoint = "hid_send_feature_report", CallingConvention = CallingConvention.Cdecl)]
-            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPStr)]string data, int length);
+            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_feature_report", CallingConvention = CallingConvention.Cdecl)]
             public static extern int HidGetFeatureReport(IntPtr device, [Out][MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_input_report", CallingConvention = CallingConvention.Cdecl)]
@@ -391,7 +415,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_enumerate", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidEnumerate(ushort vendorId, ushort productId);
             [DllImport(API, EntryPoint = "hid_open", CallingConvention = CallingConvention.Cdecl)]
-            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, string serialNumber);
+            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, [MarshalAs(UnmanagedType.LPWStr)] string serialNumber);
             [DllImport(API, EntryPoint = "hid_close", CallingConvention = CallingConvention.Cdecl)]
             public static extern void HidClose(IntPtr device);
             [DllImport(API, EntryPoint = "hid_free_enumeration", CallingConvention = CallingConvention.Cdecl)]
@@ -403,7 +427,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_open_path", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidOpenPath([MarshalAs(UnmanagedType.LPStr)] string path);
             [DllImport(API, EntryPoint = "hid_send_feature_report", CallingConvention = CallingConvention.Cdecl)]
-            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPStr)]string data, int length);
+            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_feature_report", CallingConvention = CallingConvention.Cdecl)]
             public static extern int HidGetFeatureReport(IntPtr device, [Out][MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_input_report", CallingConvention = CallingConvention.Cdecl)]
@@ -429,7 +453,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_enumerate", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidEnumerate(ushort vendorId, ushort productId);
             [DllImport(API, EntryPoint = "hid_open", CallingConvention = CallingConvention.Cdecl)]
-            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, string serialNumber);
+            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, byte[] serialNumber);
             [DllImport(API, EntryPoint = "hid_close", CallingConvention = CallingConvention.Cdecl)]
             public static extern void HidClose(IntPtr device);
             [DllImport(API, EntryPoint = "hid_free_enumeration", CallingConvention = CallingConvention.Cdecl)]
@@ -441,7 +465,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_open_path", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidOpenPath([MarshalAs(UnmanagedType.LPStr)] string path);
             [DllImport(API, EntryPoint = "hid_send_feature_report", CallingConvention = CallingConvention.Cdecl)]
-            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPStr)]string data, int length);
+            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_feature_report", CallingConvention = CallingConvention.Cdecl)]
             public static extern int HidGetFeatureReport(IntPtr device, [Out][MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_input_report", CallingConvention = CallingConvention.Cdecl)]
@@ -467,7 +491,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_enumerate", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidEnumerate(ushort vendorId, ushort productId);
             [DllImport(API, EntryPoint = "hid_open", CallingConvention = CallingConvention.Cdecl)]
-            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, string serialNumber);
+            public static extern IntPtr HidOpen(ushort vendorId, ushort productId, byte[] serialNumber);
             [DllImport(API, EntryPoint = "hid_close", CallingConvention = CallingConvention.Cdecl)]
             public static extern void HidClose(IntPtr device);
             [DllImport(API, EntryPoint = "hid_free_enumeration", CallingConvention = CallingConvention.Cdecl)]
@@ -479,7 +503,7 @@ namespace Selnovik.HidApi.Native
             [DllImport(API, EntryPoint = "hid_open_path", CallingConvention = CallingConvention.Cdecl)]
             public static extern IntPtr HidOpenPath([MarshalAs(UnmanagedType.LPStr)] string path);
             [DllImport(API, EntryPoint = "hid_send_feature_report", CallingConvention = CallingConvention.Cdecl)]
-            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPStr)]string data, int length);
+            public static extern int HidSendFeatureReport(IntPtr device, [MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_feature_report", CallingConvention = CallingConvention.Cdecl)]
             public static extern int HidGetFeatureReport(IntPtr device, [Out][MarshalAs(UnmanagedType.LPArray)]byte[] data, int length);
             [DllImport(API, EntryPoint = "hid_get_input_report", CallingConvention = CallingConvention.Cdecl)]

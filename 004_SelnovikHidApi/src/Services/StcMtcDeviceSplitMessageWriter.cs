@@ -35,8 +35,6 @@ namespace Selnovik.HidApi.Services
                     if (remainder == 1)
                     {
                         var lastbyte = crcBuffer.Last();
-                        if (lastbyte > 96)
-                            lastbyte -= ((byte)0x20);
 
                         sendBuffer[payloadUsableByteCount] = lastbyte;
                         remainder = 0;
