@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Selnovik.HidDevice.Shared.Domain;
 using Selnovik.TeleshakeAcUsb;
+using Selnovik.TeleshakeAcUsb.CommandSet;
 using Selnovik.TeleshakeAcUsb.Communication.Messages;
 using Selnovik.TeleshakeAcUsb.CompositeCommands;
+using Selnovik.TeleshakeAcUsb.Extensions;
 using Selnovik.TeleshakeAcUsb.Scripting;
 using Selnovik.TeleshakeAcUsb.Services;
 using Xunit;
@@ -32,6 +35,22 @@ namespace Selnovik.Tests
             Assert.Equal(BitConverter.GetBytes(95f), _commandDefinitions.GetBytes(targetTemperature, "95"));
             Assert.Throws<ArgumentException>(() => _commandDefinitions.GetBytes(targetTemperature, "19.9"));
             Assert.Throws<ArgumentException>(() => _commandDefinitions.GetBytes(_commandDefinitions.CommandDefinitions["ACE"].Parameters, "2"));
+
+            // A byte is validated as the hexadecimal value that is sent.
+            var sensor = new CommandParameter { DataType = "System.Byte" };
+            sensor.Validators.Add(new CommandParameterValidator { ValidatorType = "Min", Payload = "10" });
+            sensor.Validators.Add(new CommandParameterValidator { ValidatorType = "Max", Payload = "7F" });
+            var parameters = new List<CommandParameter> { sensor };
+            Assert.Equal(new byte[] { 0x1F }, _commandDefinitions.GetBytes(parameters, "1F"));
+            Assert.Throws<ArgumentException>(() => _commandDefinitions.GetBytes(parameters, "80"));
+        }
+
+        [Fact]
+        public void Hex_text_and_SI_unit_text_keep_the_value()
+        {
+            Assert.Equal(new byte[] { 0x0A }, " A".StringToByteArray());
+            Assert.Equal("5 s", 5.0.SecondsToText());
+            Assert.Equal("5 s", 5000.0.MilliSecondsToText());
         }
 
         [Fact]

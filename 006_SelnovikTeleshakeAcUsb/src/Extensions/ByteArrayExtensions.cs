@@ -37,7 +37,7 @@ namespace Selnovik.TeleshakeAcUsb.Extensions
             {
                 return new[]
                 {
-                    Convert.ToByte(hex[0])
+                    Convert.ToByte(hex, 16)
                 };
             }
 

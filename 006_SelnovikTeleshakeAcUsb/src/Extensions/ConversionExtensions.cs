@@ -119,8 +119,8 @@ namespace Selnovik.TeleshakeAcUsb.Extensions
             exponent = (exponent / 3) * 3;
             exponent = exponent.Clamp(-15, 3);
 
-            // reduce the exponent also by three, because one SI unit more is specified
-            var resultingValue = Math.Round(value / Math.Pow(10, exponent + 3), digits).ToString(CultureInfo.InvariantCulture);
+            // the value is given in units of 10^valueExponent
+            var resultingValue = Math.Round(value / Math.Pow(10, exponent - valueExponent), digits).ToString(CultureInfo.InvariantCulture);
 
             switch (exponent)
             {

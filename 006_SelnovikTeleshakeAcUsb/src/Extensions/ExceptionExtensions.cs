@@ -22,7 +22,7 @@ namespace Selnovik.TeleshakeAcUsb.Extensions
             var m = Regex.Match(text, @"^(.*?)[.?!]");
 
             string result;
-            if (m.Success)
+            if (m.Success && m.Value.Length <= 100)
             {
                 result = m.Value;
             }

@@ -145,8 +145,18 @@ namespace Selnovik.TeleshakeAcUsb.Services
             }
             if (type == typeof(byte))
             {
-                var parameter = byte.Parse(parameterValue);
-                return parameter >= byte.MinValue && parameter <= byte.MaxValue;
+                // Byte values are hexadecimal, as GetBytes sends them.
+                var parameter = Convert.ToByte(parameterValue, 16);
+                var minMaxValue = Convert.ToByte(commandParameterValidator.Payload, 16);
+                switch (validatorType)
+                {
+                    case ValidatorType.Min:
+                        return parameter >= minMaxValue;
+                    case ValidatorType.Max:
+                        return parameter <= minMaxValue;
+                    default:
+                        throw new NotSupportedException($"Unknown Validator Type '{validatorType}'");
+                }
             }
 
             if (type == typeof(short))

@@ -23,7 +23,7 @@ namespace Selnovik.TeleshakeAcUsb.Services
             {
                 var firstMatch = _regex.Match(parameter).Groups[0].Value;
                 cmd = firstMatch.ToUpper();
-                parameter = parameter.Replace(firstMatch, string.Empty);
+                parameter = _regex.Replace(parameter, string.Empty, 1);
             }
             return Tuple.Create(cmd, parameter.TrimStart());
         }

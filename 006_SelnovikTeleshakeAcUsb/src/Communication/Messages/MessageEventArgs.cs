@@ -8,7 +8,7 @@ namespace Selnovik.TeleshakeAcUsb.Communication.Messages
 
         public bool Success { get; }
 
-        public DateTime TimeStamp => DateTime.Now;
+        public DateTime TimeStamp { get; } = DateTime.Now;
 
         public string Message => Payload;
 
