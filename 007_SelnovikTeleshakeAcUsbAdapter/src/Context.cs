@@ -136,7 +136,7 @@ namespace Selnovik.TeleshakeAcUsb.Adapter
     public ILog GetLogger()
     {
       ILog result;
-      XmlConfigurator.Configure(new FileInfo("log4net.config"));
+      XmlConfigurator.Configure(new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
       result = LogManager.GetLogger(GetType().Assembly, "Root");
       return result;
     }

@@ -116,12 +116,12 @@ namespace TopMenu.ViewModels
         private string GetLogFilePath()
         {
             var xmlDocumnet = new XmlDocument();
-            // The name is relative, so it resolves against the current directory; an entry
-            // assembly named App loads App.dll.config.
-            xmlDocumnet.Load(Assembly.GetEntryAssembly().GetName().Name + ".dll.config");
+            // The program's own configuration file, beside it whatever the current directory.
+            xmlDocumnet.Load(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath);
             // Takes the value of the first file element under any appender in document order; if
-            // none matches, the null result throws.
-            return xmlDocumnet.DocumentElement.SelectSingleNode("//appender/file/@value").Value;
+            // none matches, the null result throws. A relative name lies beside the program, as
+            // log4net writes it.
+            return Path.Combine(AppContext.BaseDirectory, xmlDocumnet.DocumentElement.SelectSingleNode("//appender/file/@value").Value);
         }
     }
 }
