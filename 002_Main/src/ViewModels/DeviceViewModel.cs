@@ -874,6 +874,7 @@ public class DeviceViewModel : BindableBase
                     "Warning!",
                     MessageBoxButton.OK,
                     MessageBoxImage.Warning);
+                return;
             }
 
             // The rollback value is updated before sending. The guard is cleared afterwards, which
@@ -1297,7 +1298,7 @@ public class DeviceViewModel : BindableBase
     /// then derives the device key from the serial and places it in this device's password slot,
     /// reads the file and uploads it to system flash under a timestamped name. Finally it frees the
     /// slot, reports the result and sends SRS. The button is enabled again when the serial cannot
-    /// be parsed, the dialog is cancelled or the file cannot be read.
+    /// be parsed, the dialog is cancelled, the file is no .fw file or it cannot be read.
     /// </summary>
     public ICommand UploadFirmwareUpdateFile => new DelegateCommand(
         async () =>
@@ -1406,6 +1407,7 @@ public class DeviceViewModel : BindableBase
                         "Wrong File Type",
                         MessageBoxButton.OK,
                         MessageBoxImage.Warning);
+                    this.IsUpdateEnabled = true;
                 }
             }
             else
@@ -1632,7 +1634,8 @@ public class DeviceViewModel : BindableBase
     /// marks monitoring as running, which keeps script runs off, then requests a RAT reading with
     /// parameter 0 and plots it. The wait between passes does not take the token, so a stop is
     /// noticed once the current wait ends. Exceptions, including the cancellation of a pending
-    /// request, are logged, and the loop condition then decides whether to go on.
+    /// request, are logged, the wait follows either way, and the loop condition then decides
+    /// whether to go on.
     /// </summary>
     private async Task StartTemperatureMonitoringInternal()
     {
@@ -1650,12 +1653,12 @@ public class DeviceViewModel : BindableBase
                 var response = await this._executionService.ExecuteAsync(Device, "RAT", "0", this._ctsTemperatureMonitoring.Token, 1000);
 
                 this.EvaluateTemperatureResponse(response, this._temperatureValues, this.SensorTemperatureValuesDisplay);
-                await Task.Delay(TemperatureCheckIntervalInSeconds * 1000);
             }
             catch (Exception exception)
             {
                 this.Log($"{exception}");
             }
+            await Task.Delay(TemperatureCheckIntervalInSeconds * 1000);
         }
     }
 
@@ -2010,13 +2013,20 @@ public class DeviceViewModel : BindableBase
 
         while (!this._ctsRotationMonitoring.IsCancellationRequested)
         {
-            this.ScriptText = string.Empty;
-            this.MonitoringIsRunning = true;
-            this.LoadScriptEnabled = false;
+            try
+            {
+                this.ScriptText = string.Empty;
+                this.MonitoringIsRunning = true;
+                this.LoadScriptEnabled = false;
 
-            var response = await this._executionService.ExecuteAsync(Device, "RSR", string.Empty, this._ctsRotationMonitoring.Token, 1000);
+                var response = await this._executionService.ExecuteAsync(Device, "RSR", string.Empty, this._ctsRotationMonitoring.Token, 1000);
 
-            this.EvaluateShakerResponse(response);
+                this.EvaluateShakerResponse(response);
+            }
+            catch (Exception exception)
+            {
+                this.Log($"{exception}");
+            }
             await Task.Delay(RotationCheckIntervalInSeconds * 1000);
         }
 
@@ -2077,6 +2087,7 @@ public class DeviceViewModel : BindableBase
         this.DeviceTypeText = TeleshakeAcUsbConstants.DeviceType.ContainsKey(article)
             ? TeleshakeAcUsbConstants.DeviceType[article]
             : "Unknown Device";
+        this.RaisePropertyChanged(nameof(ExpertTabHeader));
     }
     
     /// <summary>
