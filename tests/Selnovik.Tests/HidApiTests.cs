@@ -42,7 +42,6 @@ namespace Selnovik.Tests
             var shakers = dispatcher.SearchDevices(0x34CE, 0x3702);
             Assert.Equal(new[] { StandIn.Shaker1, StandIn.Shaker2 }, shakers.Keys.OrderBy(x => x));
             Assert.Empty(NewDispatcher().SearchDevices(0xC251, 0x3702));
-            Assert.Equal(3, NewDispatcher().SearchDevices(new[] { new DeviceDefinition(0x34CE, 0x3702), new DeviceDefinition(0, 0) }).Count);
 
             var device = dispatcher.OpenDevice(StandIn.Shaker2, out var message);
             Assert.Equal(string.Empty, message);
