@@ -11,13 +11,13 @@ namespace Selnovik.HidApi
     public sealed class HidDeviceDispatcher : IHidDeviceDispatcher
     {
         private readonly IHidDeviceFactory _hidDeviceFactory;
-        private readonly IDeviceDefinitionRepository _hidDeviceRepository;
+        private readonly IDeviceDefinitionRepository _deviceDefinitionRepository;
         public Dictionary<string, IHidDevice> HidDeviceMap { get; } = new Dictionary<string, IHidDevice>();
 
-        public HidDeviceDispatcher(IHidDeviceFactory hidDeviceFactory, IDeviceDefinitionRepository hidDeviceRepository)
+        public HidDeviceDispatcher(IHidDeviceFactory hidDeviceFactory, IDeviceDefinitionRepository deviceDefinitionRepository)
         {
             _hidDeviceFactory = hidDeviceFactory;
-            _hidDeviceRepository = hidDeviceRepository;
+            _deviceDefinitionRepository = deviceDefinitionRepository;
         }
 
         public static Dictionary<string, IHidDevice> Search()
@@ -41,7 +41,7 @@ namespace Selnovik.HidApi
         public Dictionary<string, IHidDevice> SearchDevices(bool fromDb = false)
         {
             if (fromDb)
-                return SearchDevices(_hidDeviceRepository.Get().Keys);
+                return SearchDevices(_deviceDefinitionRepository.Get().Keys);
 
             var deviceDefinitions = new List<DeviceDefinition> { new DeviceDefinition(0, 0) };
 

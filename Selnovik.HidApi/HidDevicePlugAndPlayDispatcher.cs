@@ -62,10 +62,10 @@ namespace Selnovik.HidApi
                         HidApiDeclarations.HidFreeEnumeration(headPtr);
                     }
 
-                    List<string> previouslyFoundinSucceedingSearch =
+                    List<string> pathsFoundInThisSearch =
                         uidToDeviceMapForResponsiveDevices.Select(x => x.Key).ToList();
 
-                    if (previouslyFoundinSucceedingSearch.Count == 0)
+                    if (pathsFoundInThisSearch.Count == 0)
                     {
                         if (HidDeviceMap.Count > 0)
                         {
@@ -77,12 +77,12 @@ namespace Selnovik.HidApi
                     }
                     else
                     {
-                        foreach (var uuid in HidDeviceMap.Keys.ToList())
+                        foreach (var path in HidDeviceMap.Keys.ToList())
                         {
-                            if (!previouslyFoundinSucceedingSearch.Contains(uuid))
+                            if (!pathsFoundInThisSearch.Contains(path))
                             {
-                                HidDeviceMap[uuid].Dispose();
-                                HidDeviceMap.Remove(uuid);
+                                HidDeviceMap[path].Dispose();
+                                HidDeviceMap.Remove(path);
                                 this.HidDevicesCollectionChanged?.Invoke();
                             }
                         }

@@ -97,12 +97,12 @@ namespace Selnovik.TeleshakeAcUsb
         /// <summary>
         /// wie lange auf eine Antwort des Geräts  wird in Millisekunden gewartet
         /// </summary>
-        public const int REQUEST_RESPONSE_TMEOUT_IN_MILLISECONDS = 3000;
+        public const int REQUEST_RESPONSE_TIMEOUT_IN_MILLISECONDS = 3000;
         /// <summary>
         /// Resource name für die Ressource in der die Kommandodefinitionsdatei ist, die dem Kommando immer mitgegeben wird das Programm zu laden.
         /// Dort ist eine Liste mit allen Kommandobefehlen und welche Datentypen für die Parameter in den zugehörigen Kommandonachrichten verwendet werden 
         /// </summary>
-        public const string COMMAND_DEFINITIONS_RESSOURCE_NAME = "Selnovik.TeleshakeAcUsb.CommandDefinitions.json";
+        public const string COMMAND_DEFINITIONS_RESOURCE_NAME = "Selnovik.TeleshakeAcUsb.CommandDefinitions.json";
 
         public static Dictionary<ErrorCodes, string> ErrorCodeDescriptionMap = new Dictionary<ErrorCodes, string>()
         {

@@ -34,7 +34,7 @@ public class DeviceViewModelBuilder : IDeviceViewModelBuilder
                                   IPasswordService passwordService,
                                   ICommandDefinitionService commandDefinitionService,
                                   IMessageTransformationService messageTransformationService,
-                                  IEventAggregator _eventAggregator)
+                                  IEventAggregator eventAggregator)
     {
         _config = config;
         _executionService = executionService;
@@ -45,9 +45,7 @@ public class DeviceViewModelBuilder : IDeviceViewModelBuilder
         _passwordService = passwordService;
         _commandDefinitionService = commandDefinitionService;
         _messageTransformationService = messageTransformationService;
-        // The parameter has the same name as the field, so the this qualifier is needed. Without
-        // it the parameter would be assigned to itself and the field would stay null.
-        this._eventAggregator = _eventAggregator;
+        _eventAggregator = eventAggregator;
     }
 
     /// <summary>

@@ -113,7 +113,7 @@ public class DeviceViewModel : BindableBase
     /// Tolerance below which a new TargetTemperature counts as unchanged: going from 37.5 to
     /// 37.50005 is ignored, while 37.5 to 37.6 is applied.
     /// </summary>
-    private double _targetTemperatureThreshhold = 0.0001;
+    private double _targetTemperatureThreshold = 0.0001;
     /// <summary>
     /// Number of newest rotation points copied into ShakerRotationValuesDisplay after each reading.
     /// </summary>
@@ -137,8 +137,8 @@ public class DeviceViewModel : BindableBase
     /// Both models are created by the setup methods in the constructor. The rotation model is built
     /// again each time a rotation starts.
     /// </summary>
-    private PlotModel _plotModelTemperatureMessurement;
-    private PlotModel _plotModelRotationMessurement;
+    private PlotModel _plotModelTemperatureMeasurement;
+    private PlotModel _plotModelRotationMeasurement;
     private readonly IConfig _config;
     private readonly IDeviceStatusService _deviceStatusService;
     private readonly IExecutionService _executionService;
@@ -713,8 +713,8 @@ public class DeviceViewModel : BindableBase
         {
             if (this.SetProperty(ref this.targetRotationText, value))
             {
-                var rounded = double.Parse(this.targetRotationText.Replace(',', '.'), CultureInfo.InvariantCulture);
-                this.TargetRotation = (short)Math.Truncate(rounded);
+                var parsed = double.Parse(this.targetRotationText.Replace(',', '.'), CultureInfo.InvariantCulture);
+                this.TargetRotation = (short)Math.Truncate(parsed);
             }
         }
     }
@@ -753,7 +753,7 @@ public class DeviceViewModel : BindableBase
     #region Temperature Control Tab
 
     /// <summary>
-    /// Changes smaller than _targetTemperatureThreshhold are dropped before SetProperty. Once the
+    /// Changes smaller than _targetTemperatureThreshold are dropped before SetProperty. Once the
     /// plot exists, the keyed axis gets a single extra gridline at the new value, and
     /// InvalidatePlot(false) redraws without rereading data because only the gridline moved. During
     /// construction the plot is still null, so SetupTemperaturePlotModel places the first gridline
@@ -764,7 +764,7 @@ public class DeviceViewModel : BindableBase
         get => this._targetTemperature;
         set
         {
-            if (Math.Abs(this._targetTemperature - value) < this._targetTemperatureThreshhold)
+            if (Math.Abs(this._targetTemperature - value) < this._targetTemperatureThreshold)
             {
                 return;
             }
@@ -783,8 +783,8 @@ public class DeviceViewModel : BindableBase
 
     public PlotModel PlotModelTemperatureMeasurement
     {
-        get => this._plotModelTemperatureMessurement;
-        set => this.SetProperty(ref this._plotModelTemperatureMessurement, value);
+        get => this._plotModelTemperatureMeasurement;
+        set => this.SetProperty(ref this._plotModelTemperatureMeasurement, value);
     }
 
     /// <summary>
@@ -931,8 +931,8 @@ public class DeviceViewModel : BindableBase
 
     public PlotModel PlotModelRotationMeasurement
     {
-        get => this._plotModelRotationMessurement;
-        set => this.SetProperty(ref this._plotModelRotationMessurement, value);
+        get => this._plotModelRotationMeasurement;
+        set => this.SetProperty(ref this._plotModelRotationMeasurement, value);
     }
 
     /// <summary>
@@ -1017,11 +1017,11 @@ public class DeviceViewModel : BindableBase
 
             try
             {
-                var str = this._devicePassword.StringToByteArray();
-                if (str.Length == 8)
+                var passwordBytes = this._devicePassword.StringToByteArray();
+                if (passwordBytes.Length == 8)
                 {
                     // Insert new password 8 byte length for command password
-                    this._passwordService.PasswordMap.Add(this.Device.Path, str);
+                    this._passwordService.PasswordMap.Add(this.Device.Path, passwordBytes);
                 }
                 else
                 {
@@ -1064,11 +1064,11 @@ public class DeviceViewModel : BindableBase
 
             try
             {
-                var str = this._updateKey.StringToByteArray();
-                if (str.Length == 20)
+                var updateKeyBytes = this._updateKey.StringToByteArray();
+                if (updateKeyBytes.Length == 20)
                 {
                     // Insert new update key 20 byte length for command password
-                    this._passwordService.PasswordMap.Add(this.Device.Path, str);
+                    this._passwordService.PasswordMap.Add(this.Device.Path, updateKeyBytes);
                 }
                 else
                 {
@@ -1455,7 +1455,7 @@ public class DeviceViewModel : BindableBase
         IPasswordService passwordService,
         ICommandDefinitionService commandDefinitionService,
         IMessageTransformationService messageTransformationService,
-        IEventAggregator _eventAggregator)
+        IEventAggregator eventAggregator)
     {
         this._config = config;
         this._deviceStatusService = deviceStatusService;
@@ -1466,7 +1466,7 @@ public class DeviceViewModel : BindableBase
         this._passwordService = passwordService;
         this._commandDefinitionService = commandDefinitionService;
         this._messageTransformationService = messageTransformationService;
-        this._eventAggregator = _eventAggregator;
+        this._eventAggregator = eventAggregator;
 
         this._cmd_RSR = this._commandDefinitionService.CommandDefinitions["RSR"].CommandBytes;
         this._cmd_ASE = this._commandDefinitionService.CommandDefinitions["ASE"].CommandBytes;
@@ -1676,8 +1676,8 @@ public class DeviceViewModel : BindableBase
     {
         if (response.Command.SequenceEqual(this._cmd_RAT))
         {
-            var lastChar = this._messageTransformationService.BeautifyResponse(response, true).Split(' ').Last();
-            double temp = Math.Round(double.Parse(lastChar), 2);
+            var lastValue = this._messageTransformationService.BeautifyResponse(response, true).Split(' ').Last();
+            double temp = Math.Round(double.Parse(lastValue), 2);
             temperatureValues.Add(new ChartValue(
                 new Tuple<DateTime, double, double>(DateTime.Now, temperatureValues.Count, temp)));
 

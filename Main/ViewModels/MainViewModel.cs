@@ -185,8 +185,8 @@ namespace Main.ViewModels
             {
                 // Units are matched by Path, so a path already listed is neither added again nor
                 // read again.
-                var dev = Devices.Any(x => x.Device.Path == device.Path);
-                if (!dev)
+                var isListed = Devices.Any(x => x.Device.Path == device.Path);
+                if (!isListed)
                 {
                     var deviceViewModel = _deviceViewModelBuilder.Create(device.Name, device.Path);
                     Devices.Add(deviceViewModel);

@@ -74,8 +74,8 @@ namespace Selnovik.HidApi.Devices
         
         public override void Write(byte[] data)
         {
-            var selected = _hidMsgCrcService.Crc(data);
-            _stcMtcDeviceSplitMessageWriter.Write(selected, USB_DESCRIPTOR_LENGTH, (writeBuffer) => base.Write(writeBuffer));
+            var crcBuffer = _hidMsgCrcService.Crc(data);
+            _stcMtcDeviceSplitMessageWriter.Write(crcBuffer, USB_DESCRIPTOR_LENGTH, (writeBuffer) => base.Write(writeBuffer));
         }
 
         public override void Write(string data)

@@ -121,21 +121,21 @@ namespace Selnovik.HidApi.Native
             }
         }
 
-        public static void HidFreeEnumeration(IntPtr deivceInfo)
+        public static void HidFreeEnumeration(IntPtr deviceInfo)
         {
             switch (_os)
             {
                 case SupportedOS.WindowsX64:
-                    NativeWindowsMethodsX64.HidFreeEnumeration(deivceInfo);
+                    NativeWindowsMethodsX64.HidFreeEnumeration(deviceInfo);
                     break;
                 case SupportedOS.WindowsX86:
-                    NativeWindowsMethodsX86.HidFreeEnumeration(deivceInfo);
+                    NativeWindowsMethodsX86.HidFreeEnumeration(deviceInfo);
                     break;
                 case SupportedOS.Linux:
-                    NativeLinuxMethods.HidFreeEnumeration(deivceInfo);
+                    NativeLinuxMethods.HidFreeEnumeration(deviceInfo);
                     break;
                 case SupportedOS.MacOs:
-                    NativeOsxMethods.HidFreeEnumeration(deivceInfo);
+                    NativeOsxMethods.HidFreeEnumeration(deviceInfo);
                     break;
                 default:
                     throw new NotSupportedException();

@@ -50,7 +50,7 @@ namespace Selnovik.TeleshakeAcUsb.CompositeCommands
 
         public IScriptElement GetTargetTemperatureCommand(
             double targetTemperatureInput,
-            int repeatTemperatureMessurement,
+            int repeatTemperatureMeasurement,
             int? sensor = null)
         {
             var temperature = Convert.ToSingle(targetTemperatureInput);
@@ -79,7 +79,7 @@ namespace Selnovik.TeleshakeAcUsb.CompositeCommands
                     new ScriptElement
                     {
                         DelayInMilliseconds = 1000,
-                        Loops = repeatTemperatureMessurement
+                        Loops = repeatTemperatureMeasurement
                     }
                 }
             };

@@ -7,7 +7,7 @@ namespace Selnovik.TeleshakeAcUsb.CompositeCommands
         IScriptElement GetRotationCommand(int rotation);
         IScriptElement GetTargetTemperatureCommand(
             double targetTemperature,
-            int repeatTemperatureMessurement,
+            int repeatTemperatureMeasurement,
             int? sensor = null
         );
     }

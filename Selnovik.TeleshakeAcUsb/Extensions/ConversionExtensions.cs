@@ -56,15 +56,15 @@ namespace Selnovik.TeleshakeAcUsb.Extensions
 
         public static string ConvertMilliSecondsToStringExact(this long milliSeconds)
         {
-            return GetFormatedTime(TimeSpan.FromMilliseconds(milliSeconds));
+            return GetFormattedTime(TimeSpan.FromMilliseconds(milliSeconds));
         }
 
         public static string ConvertMilliSecondsToStringExact(this ulong milliSeconds)
         {
-            return GetFormatedTime(TimeSpan.FromMilliseconds(milliSeconds));
+            return GetFormattedTime(TimeSpan.FromMilliseconds(milliSeconds));
         }
 
-        private static string GetFormatedTime(TimeSpan span)
+        private static string GetFormattedTime(TimeSpan span)
         {
             string text = (span.Duration().Days > 0 ? $"{span.Days:0} d " : string.Empty) +
                           (span.Duration().Hours > 0 ? $"{span.Hours:0} h " : string.Empty) +
@@ -81,14 +81,14 @@ namespace Selnovik.TeleshakeAcUsb.Extensions
             return text;
         }
 
-        public static string SecondsToText(this double milliSeconds)
+        public static string SecondsToText(this double seconds)
         {
-            return ToSIUnitText(milliSeconds, "s");
+            return ToSIUnitText(seconds, "s");
         }
 
-        public static string SecondsToText(this double milliSeconds, int digits)
+        public static string SecondsToText(this double seconds, int digits)
         {
-            return ToSIUnitText(milliSeconds, "s", 0, digits);
+            return ToSIUnitText(seconds, "s", 0, digits);
         }
 
         public static string MilliSecondsToText(this double milliSeconds)

@@ -29,6 +29,6 @@ namespace Selnovik.TeleshakeAcUsb.Scripting
 
         void AddChildrenToRootNode(IEnumerable<IScriptElement> children);
 
-        void ResetCancellatioTokenSource();
+        void ResetCancellationTokenSource();
     }
 }

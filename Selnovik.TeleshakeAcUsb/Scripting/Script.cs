@@ -44,7 +44,7 @@ namespace Selnovik.TeleshakeAcUsb.Scripting
             RootScriptElement.Children.AddRange(children);
         }
 
-        public void ResetCancellatioTokenSource()
+        public void ResetCancellationTokenSource()
         {
             throw new NotImplementedException();
         }

@@ -87,7 +87,7 @@ namespace Selnovik.TeleshakeAcUsb.Services
             {
                 var serializedCmdDefinitionContent = string.Empty;
 
-                using (var strm = GetType().Assembly.GetManifestResourceStream(TeleshakeAcUsbConstants.COMMAND_DEFINITIONS_RESSOURCE_NAME))
+                using (var strm = GetType().Assembly.GetManifestResourceStream(TeleshakeAcUsbConstants.COMMAND_DEFINITIONS_RESOURCE_NAME))
                 {
                     using (var sr = new System.IO.StreamReader(strm))
                         serializedCmdDefinitionContent = sr.ReadToEnd();

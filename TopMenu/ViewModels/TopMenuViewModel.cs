@@ -57,13 +57,13 @@ namespace TopMenu.ViewModels
             {
                 // The guide is looked up beside this module's assembly, not in the working
                 // directory.
-                var selnovikTemperatureControllerManual = Path.Combine(
+                var quickStartGuidePath = Path.Combine(
                 Path.GetDirectoryName(this.GetType().Assembly.Location),
                 "Teleshake_95_AC_USB-QuickStartGuide.pdf");
 
                 // UseShellExecute lets the operating system open the PDF with its default program;
                 // a document path can't be started directly.
-                Process.Start(new ProcessStartInfo { FileName = selnovikTemperatureControllerManual, UseShellExecute = true });
+                Process.Start(new ProcessStartInfo { FileName = quickStartGuidePath, UseShellExecute = true });
             }
             catch
             {
@@ -115,13 +115,13 @@ namespace TopMenu.ViewModels
 
         private string GetLogFilePath()
         {
-            var xmlDocumnet = new XmlDocument();
+            var xmlDocument = new XmlDocument();
             // The program's own configuration file, beside it whatever the current directory.
-            xmlDocumnet.Load(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath);
+            xmlDocument.Load(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath);
             // Takes the value of the first file element under any appender in document order; if
             // none matches, the null result throws. A relative name lies beside the program, as
             // log4net writes it.
-            return Path.Combine(AppContext.BaseDirectory, xmlDocumnet.DocumentElement.SelectSingleNode("//appender/file/@value").Value);
+            return Path.Combine(AppContext.BaseDirectory, xmlDocument.DocumentElement.SelectSingleNode("//appender/file/@value").Value);
         }
     }
 }
