@@ -60,7 +60,7 @@ namespace Selnovik.TeleshakeAcUsb.Adapter
     {
       var tokenSource = new CancellationTokenSource();
 
-      tokenSource.CancelAfter(3000); // wartet maximal 3000ms
+      tokenSource.CancelAfter(TeleshakeAcUsbConstants.REQUEST_RESPONSE_TIMEOUT_IN_MILLISECONDS);
 
       return new Response(await _hidDeviceManager.ResponseByRequest(device.Path, request, tokenSource.Token));
     }
@@ -70,7 +70,7 @@ namespace Selnovik.TeleshakeAcUsb.Adapter
     {
       var request = _hidCommandFactory.GetRequest(command, parameters);
       var tokenSource = new CancellationTokenSource();
-      tokenSource.CancelAfter(3000); // wartet maximal 3000ms
+      tokenSource.CancelAfter(TeleshakeAcUsbConstants.REQUEST_RESPONSE_TIMEOUT_IN_MILLISECONDS);
 
       return new Response(await _hidDeviceManager.ResponseByRequest(device.Path, request, tokenSource.Token));
     }

@@ -471,9 +471,9 @@ public class DeviceViewModel : BindableBase
 
             if (result != null)
             {
-                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[2])
-                    ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[2]]
-                    : $"Unknown status byte: {result.Bytes[2]}";
+                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                    ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                    : $"Unknown status byte: {result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
             }
             else
             {
@@ -509,9 +509,9 @@ public class DeviceViewModel : BindableBase
 
             if (result != null)
             {
-                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[2])
-                    ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[2]]
-                    : $"Unknown status byte: {result.Bytes[2]}";
+                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                    ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                    : $"Unknown status byte: {result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
             }
             else
             {
@@ -1018,7 +1018,7 @@ public class DeviceViewModel : BindableBase
             try
             {
                 var passwordBytes = this._devicePassword.StringToByteArray();
-                if (passwordBytes.Length == 8)
+                if (passwordBytes.Length == TeleshakeAcUsbConstants.HID_MESSAGE_PAYLOAD_PASSWORD_PARAMETER_LENGTH)
                 {
                     // Insert new password 8 byte length for command password
                     this._passwordService.PasswordMap.Add(this.Device.Path, passwordBytes);
@@ -1569,9 +1569,9 @@ public class DeviceViewModel : BindableBase
 
             if (result != null)
             {
-                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[2])
-                    ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[2]]
-                    : $"Unknown status byte: {result.Bytes[2]}";
+                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                    ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                    : $"Unknown status byte: {result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
             }
             else
             {
@@ -1605,9 +1605,9 @@ public class DeviceViewModel : BindableBase
 
         if (result != null)
         {
-            message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[2])
-                ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[2]]
-                : $"Unknown status byte: {result.Bytes[2]}";
+            message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                ? TeleshakeAcUsbConstants.StatusByteText[result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                : $"Unknown status byte: {result.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
         }
         else
         {
@@ -1887,9 +1887,9 @@ public class DeviceViewModel : BindableBase
 
             if (responseSSR != null)
             {
-                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(responseSSR.Bytes[2])
-                    ? TeleshakeAcUsbConstants.StatusByteText[responseSSR.Bytes[2]]
-                    : $"Unknown status byte: {responseSSR.Bytes[2]}";
+                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(responseSSR.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                    ? TeleshakeAcUsbConstants.StatusByteText[responseSSR.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                    : $"Unknown status byte: {responseSSR.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
             }
             else
             {
@@ -1933,9 +1933,9 @@ public class DeviceViewModel : BindableBase
 
                 if (response != null)
                 {
-                    message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(response.Bytes[2])
-                        ? TeleshakeAcUsbConstants.StatusByteText[response.Bytes[2]]
-                        : $"Unknown status byte: {response.Bytes[2]}";
+                    message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(response.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                        ? TeleshakeAcUsbConstants.StatusByteText[response.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                        : $"Unknown status byte: {response.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
                 }
                 else
                 {
@@ -1978,9 +1978,9 @@ public class DeviceViewModel : BindableBase
 
             if (response != null)
             {
-                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(response.Bytes[2])
-                    ? TeleshakeAcUsbConstants.StatusByteText[response.Bytes[2]]
-                    : $"Unknown status byte: {response.Bytes[2]}";
+                message = TeleshakeAcUsbConstants.StatusByteText.ContainsKey(response.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX])
+                    ? TeleshakeAcUsbConstants.StatusByteText[response.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]]
+                    : $"Unknown status byte: {response.Bytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX]}";
             }
             else
             {

@@ -9,9 +9,9 @@ namespace Selnovik.TeleshakeAcUsb.Communication
             get => _duration;
             set
             {
-                if (value < 5)
+                if (value < TeleshakeAcUsbConstants.DEFAULT_COMMAND_DURATION_IN_MILLISECONDS)
                 {
-                    throw new ArgumentOutOfRangeException($"Request Duration '{value}' must not be less than '{5}' !");
+                    throw new ArgumentOutOfRangeException($"Request Duration '{value}' must not be less than '{TeleshakeAcUsbConstants.DEFAULT_COMMAND_DURATION_IN_MILLISECONDS}' !");
                 }
 
                 _duration = value;
@@ -22,8 +22,8 @@ namespace Selnovik.TeleshakeAcUsb.Communication
         {
             get
             {
-                var returnValue = new byte[2];
-                System.Array.Copy(_msgBytes, 1, returnValue, 0, 2);
+                var returnValue = new byte[TeleshakeAcUsbConstants.HID_COMMAND_LENGTH];
+                System.Array.Copy(_msgBytes, TeleshakeAcUsbConstants.HID_REQUEST_START_INDEX, returnValue, 0, TeleshakeAcUsbConstants.HID_COMMAND_LENGTH);
                 return returnValue;
             }
         }
@@ -32,30 +32,30 @@ namespace Selnovik.TeleshakeAcUsb.Communication
         {
             get
             {
-                var returnValue = new byte[61];
-                System.Array.Copy(_msgBytes, 4, returnValue, 0, 61);
+                var returnValue = new byte[TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_PAYLOAD];
+                System.Array.Copy(_msgBytes, TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_METADATA_LENGTH, returnValue, 0, TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_PAYLOAD);
                 return returnValue;
             }
         }
 
         public byte ReportId
         {
-            get => _msgBytes[0];
-            set => _msgBytes[0] = value;
+            get => _msgBytes[TeleshakeAcUsbConstants.HID_REQUEST_REPORT_BYTE_INDEX];
+            set => _msgBytes[TeleshakeAcUsbConstants.HID_REQUEST_REPORT_BYTE_INDEX] = value;
         }
 
-        private int _duration = 5;
+        private int _duration = TeleshakeAcUsbConstants.DEFAULT_COMMAND_DURATION_IN_MILLISECONDS;
 
-        public Request(byte[] command, byte[] values) : base(new byte[65])
+        public Request(byte[] command, byte[] values) : base(new byte[TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_BYTE_LENGTH])
         {
-            if (command.Length != 2)
+            if (command.Length != TeleshakeAcUsbConstants.HID_COMMAND_LENGTH)
             {
-                throw new ArgumentOutOfRangeException($"The command must consist of {2} Bytes !");
+                throw new ArgumentOutOfRangeException($"The command must consist of {TeleshakeAcUsbConstants.HID_COMMAND_LENGTH} Bytes !");
             }
 
-            System.Array.Copy(command, 0, _msgBytes, 1, 2);
-            _msgBytes[3] = Convert.ToByte(MessageStatus.HIDCommandOk);
-            System.Array.Copy(values, 0, _msgBytes, 4, values.Length);
+            System.Array.Copy(command, 0, _msgBytes, TeleshakeAcUsbConstants.HID_REQUEST_START_INDEX, TeleshakeAcUsbConstants.HID_COMMAND_LENGTH);
+            _msgBytes[TeleshakeAcUsbConstants.HID_REQUEST_STATUSMESSAGE_INDEX] = (byte)MessageStatus.HIDCommandOk;
+            System.Array.Copy(values, 0, _msgBytes, TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_METADATA_LENGTH, values.Length);
         }
     }
 }

@@ -8,8 +8,8 @@ namespace Selnovik.TeleshakeAcUsb.Communication
         {
             get
             {
-                var returnValue = new byte[2];
-                System.Array.Copy(_msgBytes, 0, returnValue, 0, 2);
+                var returnValue = new byte[TeleshakeAcUsbConstants.HID_COMMAND_LENGTH];
+                System.Array.Copy(_msgBytes, TeleshakeAcUsbConstants.HID_RESPONSE_START_INDEX, returnValue, 0, TeleshakeAcUsbConstants.HID_COMMAND_LENGTH);
                 return returnValue;
             }
         }
@@ -18,13 +18,13 @@ namespace Selnovik.TeleshakeAcUsb.Communication
         {
             get
             {
-                var returnValue = new byte[61];
-                System.Array.Copy(_msgBytes, 3, returnValue, 0, 61);
+                var returnValue = new byte[TeleshakeAcUsbConstants.HID_RESPONSE_MESSAGE_PAYLOAD];
+                System.Array.Copy(_msgBytes, TeleshakeAcUsbConstants.HID_RESPONSE_MESSAGE_METADATA_LENGTH, returnValue, 0, TeleshakeAcUsbConstants.HID_RESPONSE_MESSAGE_PAYLOAD);
                 return returnValue;
             }
         }
 
-        public MessageStatus MessageStatus => (MessageStatus)Enum.Parse(typeof(MessageStatus), Convert.ToString(_msgBytes[2]));
+        public MessageStatus MessageStatus => (MessageStatus)_msgBytes[TeleshakeAcUsbConstants.HID_RESPONSE_STATUSMESSAGE_INDEX];
 
         public Response(byte[] transferResult) : base(transferResult)
         { }

@@ -44,7 +44,7 @@ namespace Selnovik.TeleshakeAcUsb.Scripting
 
         private byte[] MapParameters()
         {
-            var byteArray = new byte[61];
+            var byteArray = new byte[TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_PAYLOAD];
             if (!string.IsNullOrEmpty(Parameters))
             {
                 var b = Parameters.StringToByteArray();

@@ -102,7 +102,7 @@ namespace Selnovik.TeleshakeAcUsb.Services
             await exchangeLock.WaitAsync(token);
             try
             {
-                OnSendMessage(new MessageEventArgs($"Request to '{path}': {BitConverter.ToString(request.Bytes, 0, 4)}"));
+                OnSendMessage(new MessageEventArgs($"Request to '{path}': {BitConverter.ToString(request.Bytes, 0, TeleshakeAcUsbConstants.HID_REQUEST_MESSAGE_METADATA_LENGTH)}"));
                 var reply = await Task.Run(() =>
                 {
                     device.Write(request.Bytes);

@@ -60,8 +60,8 @@ namespace Selnovik.TeleshakeAcUsb.Services
             // The 4 bytes from BitConverter follow machine byte order, and only bytes 0 to 7 of
             // the 20-byte digest are kept.
             var hash = SHA1.Create().ComputeHash(BitConverter.GetBytes(serialNumber));
-            var key = new byte[8];
-            Array.Copy(hash, key, 8);
+            var key = new byte[TeleshakeAcUsbConstants.HID_MESSAGE_PAYLOAD_PASSWORD_PARAMETER_LENGTH];
+            Array.Copy(hash, key, TeleshakeAcUsbConstants.HID_MESSAGE_PAYLOAD_PASSWORD_PARAMETER_LENGTH);
             return key;
         }
     }
