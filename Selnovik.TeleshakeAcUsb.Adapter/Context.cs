@@ -135,10 +135,8 @@ namespace Selnovik.TeleshakeAcUsb.Adapter
 
     public ILog GetLogger()
     {
-      ILog result;
       XmlConfigurator.Configure(new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
-      result = LogManager.GetLogger(GetType().Assembly, "Root");
-      return result;
+      return LogManager.GetLogger(GetType().Assembly, "Root");
     }
   }
 }

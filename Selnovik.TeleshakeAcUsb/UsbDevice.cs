@@ -21,7 +21,7 @@ namespace Selnovik.TeleshakeAcUsb
                 if (_shortName == null)
                 {
                     var parts = Name.Split('-');
-                    _shortName = parts.Length == 3 ?  parts[2].TrimStart('0') : _shortName = Name;
+                    _shortName = parts.Length == 3 ?  parts[2].TrimStart('0') : Name;
                 }
 
                 return _shortName;

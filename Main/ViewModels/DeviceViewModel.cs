@@ -1420,7 +1420,7 @@ public class DeviceViewModel : BindableBase
     /// Empties LogMessages only; ErrorMessages is left as it is.
     /// </summary>
     public ICommand ClearLog => new DelegateCommand(
-        async () =>
+        () =>
         {
             this.LogMessages.Clear();
         });
@@ -1582,8 +1582,7 @@ public class DeviceViewModel : BindableBase
         }
         catch (Exception ex)
         {
-            var errorMsg = ex.ToSimpleMessage();
-            this.Log($"Error in Start Heating: {errorMsg}");
+            this.Log($"Error in Start Heating: {ex.ToSimpleMessage()}");
         }
     }
 
@@ -2044,11 +2043,9 @@ public class DeviceViewModel : BindableBase
     {
         if (response.Command.SequenceEqual(_cmd_RSR))
         {
-            var value =
-                BitConverter.ToInt32(new ReadOnlySpan<byte>(response.Values, 0, 4).ToArray(),
-                    0);
+            var value = BitConverter.ToInt32(response.Values, 0);
             this._shakerRotationValues.Add(new ChartValue(new Tuple<DateTime, double, double>(DateTime.Now,
-                this._shakerRotationValues.Count, (double)value)));
+                this._shakerRotationValues.Count, value)));
 
             this.ShakerRotationValuesDisplay.Clear();
             this.ShakerRotationValuesDisplay.AddRange(
@@ -2076,13 +2073,12 @@ public class DeviceViewModel : BindableBase
     /// </summary>
     public async Task UpdateDeviceInformation()
     {
-        var version = await this._executionService.GetFirmwareVersion(Device);
-        this.FirmwareVersionText = version;
+        this.FirmwareVersionText = await this._executionService.GetFirmwareVersion(Device);
 
         var article = await this._executionService.GetArticleNumber(Device);
         this.ArticleNumberText = article;
 
-        this.DeviceSerialNumberText = this.Device.ShortName.ToString();
+        this.DeviceSerialNumberText = this.Device.ShortName;
 
         this.DeviceTypeText = TeleshakeAcUsbConstants.DeviceType.ContainsKey(article)
             ? TeleshakeAcUsbConstants.DeviceType[article]
@@ -2173,8 +2169,6 @@ public class DeviceViewModel : BindableBase
         if (sensor1Response.Command.SequenceEqual(_cmd_RAT))
         {
             var str = this._messageTransformationService.BeautifyResponse(sensor1Response, true);
-            var lastStr = str.Split(' ').Last();
-            double temp = Math.Round(double.Parse(lastStr), 2);
             this.ErrorMessages.Insert(0, $"{DateTime.Now} {str}");
         }
 
@@ -2183,8 +2177,6 @@ public class DeviceViewModel : BindableBase
         if (sensor2Response.Command.SequenceEqual(_cmd_RAT))
         {
             var str = this._messageTransformationService.BeautifyResponse(sensor2Response, true);
-            var lastStr = str.Split(' ').Last();
-            double temp = Math.Round(double.Parse(lastStr), 2);
             this.ErrorMessages.Insert(0, $"{DateTime.Now} {str}");
         }
     });

@@ -74,7 +74,7 @@ namespace Main.ViewModels
             // ObservableCollection, and the selection.
             _hidDeviceManager.OnDevicesSearched += (s, e) => DispatcherHelper.InvokeOrExecuteAction(() => SetupHidDeviceViewModels());
 
-            _eventAggregator.GetEvent<PubSubEvent<GenericCommand>>().Subscribe((Infrastructure.Mvvm.GenericCommand cmd) =>
+            _eventAggregator.GetEvent<PubSubEvent<GenericCommand>>().Subscribe((GenericCommand cmd) =>
             {
                 // Commands published while no unit is selected are dropped without any log entry.
                 if (SelectedDevice == null)
@@ -117,7 +117,7 @@ namespace Main.ViewModels
                 values = values.Replace(" ", string.Empty).Replace("0", string.Empty).Length == 0 ? string.Empty : _messageTransformationService.GetFormattedErrorCodes(response.Bytes, true);
             }
             // The suffix is added only when values holds something other than spaces.
-            string suffix = string.IsNullOrEmpty((values.Replace(" ", string.Empty))) ? string.Empty : " with values '" + values.TrimEnd() + "'";
+            string suffix = string.IsNullOrEmpty(values.Replace(" ", string.Empty)) ? string.Empty : " with values '" + values.TrimEnd() + "'";
             SelectedDevice!.Log($"Received Response for Command '{responseParts.Item1}' with Status {(MessageStatus)responseParts.Item2}{suffix}");
 
             if (responseParts.Item1 == "REC" || responseParts.Item1 == "SEC" || responseParts.Item1 == "RNE")
@@ -165,7 +165,7 @@ namespace Main.ViewModels
             // NoError is looked up in ErrorCodeDescriptionMap and listed with its number.
             foreach (var errorByte in response.Bytes.Skip(4).ToList())
             {
-                var errorCode = (ErrorCodes)Convert.ToInt32(errorByte);
+                var errorCode = (ErrorCodes)errorByte;
 
                 if (errorCode != ErrorCodes.NoError)
                     errorMessages.Add($"{TeleshakeAcUsbConstants.ErrorCodeDescriptionMap[errorCode]} (Errorcode {(int)errorCode})");

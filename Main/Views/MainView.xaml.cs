@@ -10,10 +10,6 @@ using OxyPlot.Annotations;
 
 namespace Main.Views
 {
-    using System.Windows;
-    using System.Windows.Controls;
-    using OxyPlot.Annotations;
-
     /// <summary>
     /// Interaction logic for MainView.xaml
     /// </summary>

@@ -51,7 +51,7 @@ namespace Selnovik.HidApi.Devices
                 {
                     switch (item)
                     {
-                        case (byte)0x00:
+                        case 0x00:
                             break;
                         case (byte)'#':
                             break;

@@ -9,7 +9,7 @@ namespace Selnovik.HidApi.Services
             var checkedString = new char[message.Length + 1];
 
             var messagechars = message.ToCharArray();
-            Byte crc = 0xa1;
+            byte crc = 0xa1;
             for (var i = 0; i < message.Length; i++)
             {
                 if (messagechars[i] > '`' && messagechars[i] != '#')
@@ -36,12 +36,12 @@ namespace Selnovik.HidApi.Services
         {
             var checkedBytes = new byte[message.Length + 1];
 
-            Byte crc = 0xa1;
+            byte crc = 0xa1;
             for (var i = 0; i < message.Length; i++)
             {
                 if (message[i] > 96 && message[i] != '#')
                 {
-                    checkedBytes[i] = Convert.ToByte(Convert.ToChar(message[i] - 0x20));
+                    checkedBytes[i] = (byte)(message[i] - 0x20);
                 }
                 else
                 {
@@ -54,7 +54,7 @@ namespace Selnovik.HidApi.Services
                 }
             }
 
-            checkedBytes[message.Length] = (crc == '#' || crc == 0) ? Convert.ToByte('w') : crc;
+            checkedBytes[message.Length] = (crc == '#' || crc == 0) ? (byte)'w' : crc;
 
             return checkedBytes;
         }

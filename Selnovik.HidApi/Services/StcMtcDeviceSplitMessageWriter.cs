@@ -19,8 +19,8 @@ namespace Selnovik.HidApi.Services
 
             var payloadUsableByteCount = usbDescriptorLength - 1;
 
-            int numberOfMessages = (crcBuffer.Length) / (payloadUsableByteCount);
-            int remainder = (crcBuffer.Length) % (payloadUsableByteCount);
+            int numberOfMessages = crcBuffer.Length / payloadUsableByteCount;
+            int remainder = crcBuffer.Length % payloadUsableByteCount;
 
             int bufferOffset = 0;
 
@@ -34,20 +34,18 @@ namespace Selnovik.HidApi.Services
                 {
                     if (remainder == 1)
                     {
-                        var lastbyte = crcBuffer.Last();
-
-                        sendBuffer[payloadUsableByteCount] = lastbyte;
+                        sendBuffer[payloadUsableByteCount] = crcBuffer.Last();
                         remainder = 0;
                     }
 
                     if (remainder > 1)
                     {
-                        sendBuffer[payloadUsableByteCount] = Convert.ToByte('#');
+                        sendBuffer[payloadUsableByteCount] = (byte)'#';
                     }
                 }
                 else
                 {
-                    sendBuffer[payloadUsableByteCount] = Convert.ToByte('#');
+                    sendBuffer[payloadUsableByteCount] = (byte)'#';
                 }
 
                 writeAction(sendBuffer);

@@ -133,15 +133,13 @@ namespace Selnovik.TeleshakeAcUsb.Services
 
         private bool ValidateParameter(CommandParameterValidator commandParameterValidator, Type type, string parameterValue)
         {
-            bool isValid = false;
             var validatorType = (ValidatorType)Enum.Parse(typeof(ValidatorType), commandParameterValidator.ValidatorType);
 
             if (type == typeof(bool))
             {
                 var boolParameterValue = parameterValue.Trim().ToLowerInvariant();
                 bool falseOption = boolParameterValue == "0" || boolParameterValue == "false";
-                isValid = boolParameterValue == "1" || boolParameterValue == "true" || falseOption;
-                return isValid;
+                return boolParameterValue == "1" || boolParameterValue == "true" || falseOption;
             }
             if (type == typeof(byte))
             {

@@ -17,8 +17,7 @@ namespace Selnovik.TeleshakeAcUsb.Services
         public async Task<bool> Has24V(IUsbDevice device, double toleranceLow, double toleranceHigh, CancellationToken token)
         {
             var voltage = BitConverter.ToSingle((await _executionService.ExecuteAsync(device, "RHV", string.Empty, token)).Values, 1);
-            var isValid = (voltage > 24d - 24d * toleranceLow) && (voltage < 24d + 24d * toleranceHigh);
-            return isValid;
+            return (voltage > 24d - 24d * toleranceLow) && (voltage < 24d + 24d * toleranceHigh);
         }
     }
 }

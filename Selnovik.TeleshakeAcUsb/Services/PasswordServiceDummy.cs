@@ -51,8 +51,7 @@ namespace Selnovik.TeleshakeAcUsb.Services
 
         private static byte[] ComputeKey(string input)
         {
-            var computedHash = SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(input));
-            return computedHash;
+            return SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(input));
         }
 
         private static byte[] TruncSHA1Hash(uint serialNumber)
